@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using AlfrescoNetClient.Properties;
+using Alfresco;
 using Alfresco.WebServices;
 using System.Net;
 using System.IO;

@@ -39,7 +39,7 @@ namespace StandardPlugin
             alfrescoTree.PluginName = plugin.PluginName;
             Application.AddMessageFilter(this);
 
-            RegistryKey key = Registry.CurrentUser.CreateSubKey(@"SOFTWARE\Example Vendor\ifresco Profiler\" + alfrescoTree.PluginName + "\\Upload");
+            RegistryKey key = Registry.CurrentUser.CreateSubKey(@"SOFTWARE\GalviVel\ifresco Profiler\" + alfrescoTree.PluginName + "\\Upload");
             try
             {
                 Width = (int)key.GetValue("Width", 510);
@@ -259,7 +259,7 @@ namespace StandardPlugin
 
         private void AlfrescoTreeForm_FormClosing(object sender, FormClosingEventArgs e)
         {
-            using (RegistryKey key = Registry.CurrentUser.CreateSubKey(@"SOFTWARE\Example Vendor\ifresco Profiler\" + alfrescoTree.PluginName + "\\Upload"))
+            using (RegistryKey key = Registry.CurrentUser.CreateSubKey(@"SOFTWARE\GalviVel\ifresco Profiler\" + alfrescoTree.PluginName + "\\Upload"))
             {
                 try
                 {

@@ -1,0 +1,93 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using AlfrescoNetClient;
+using MSG2AlfrescoAddIn;
+using Xunit;
+using static StandardPlugin.Tests.Host;
+
+namespace StandardPlugin.Tests
+{
+    public class TreeFormTests
+    {
+        [Fact]
+        public void Destination_is_chosen_in_the_tree_form_and_offered_again()
+        {
+            // A browser stand-in on the PATH records the URLs the form opens.
+            string urls = Path.Combine(Temp(), "urls.txt");
+            string browser = Path.Combine(Temp(), "xdg-open");
+            File.Delete(urls);
+            File.WriteAllText(browser, "#!/bin/sh\necho \"$1\" >> " + urls + "\n");
+            Process.Start(new ProcessStartInfo("chmod", "+x " + browser) { UseShellExecute = false }).WaitForExit();
+            Environment.SetEnvironmentVariable("PATH", Temp() + ":" + Environment.GetEnvironmentVariable("PATH"));
+            Ui(() =>
+            {
+                using (Host h = new Host())
+                {
+                    AlfrescoNet client = h.Client();
+                    client.GetSpaceRoot().AddSubSpace("Archive", "Archive").AddSubSpace("2024", "2024");
+                    SpaceNode old = client.GetSpaceRoot().AddSubSpace("Old", "Old");
+                    h.Plugin.ShowUI(h.Panel);
+                    string cache = null;
+                    h.WhenOpen<AlfrescoTreeForm>(form =>
+                    {
+                        AlfrescoTree tree = form.AlfrescoTreeView;
+                        Pump(() => (bool)Field(form, "istLoaded"));
+                        Assert.Subset(tree.TV.Nodes[0].Nodes.Cast<TreeNode>().Select(n => n.Text).ToHashSet(), new[] { "Archive", "Old" }.ToHashSet());
+                        TxtAutoControl auto = (TxtAutoControl)Field(form, "txtAutoControl");
+                        TextBox search = Find<TextBox>(auto, "txtSearch");
+                        search.Text = "2024";
+                        typeof(TxtAutoControl).GetMethod("UpdateListBox", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(auto, null);
+                        Assert.Equal(new[] { "Archive/2024" }, Find<ListBox>(auto, "listBoxResults").Items.Cast<string>());
+                        search.Text = "Archive/2024";
+                        Menu(form, "jumpToToolStripMenuItem");
+                        Assert.Equal("2024", tree.TV.SelectedNode.Text);
+
+                        h.WhenOpen<AddFolder>(add => { Find<TextBox>(add).Text = "Scans"; Find<Button>(add, "btnOK").PerformClick(); });
+                        Find<Button>(form, "btnCreateFolder").PerformClick();
+                        Assert.Equal("Scans", tree.TV.SelectedNode.Text);
+                        Menu(form, "refreshToolStripMenuItem");
+                        Menu(form, "openInIfrescoToolStripMenuItem");
+                        Menu(form, "openInAlfrescoToolStripMenuItem");
+                        Find<CheckBox>(form, "chkUseCache").Checked = true;
+                        cache = (string)Field(tree, "cacheDocPath");
+                        Find<Button>(form, "btnOK").PerformClick();
+                    });
+                    Find<Button>(h.Panel, "btnDestination").PerformClick();
+                    h.Raise();
+                    Assert.Equal("Archive/2024/Scans", h.Plugin.GetDestination(null));
+                    Assert.True(File.Exists(cache));
+                    Pump(() => File.Exists(urls) && File.ReadAllLines(urls).Length == 2);
+                    string uuid = ((Alfresco.WebServices.Node)client.SpaceFromPath("Archive/2024/Scans")).reference.uuid;
+                    Assert.Equal(new[] { "http://localhost/#folder/workspace://SpacesStore/" + uuid, h.Url.Replace("/alfresco", "/share") + "/page/repository#filter=path|Archive/2024/Scans" },
+                        File.ReadAllLines(urls));
+
+                    // The next start offers the path again, and the tree comes from the cache.
+                    old.DeleteSpace();
+                    h.Plugin.HideUI();
+                    StandardPlugin next = new StandardPlugin();
+                    next.LoadSettingsFromXml(h.Settings);
+                    next.Connect();
+                    next.ShowUI(h.Panel);
+                    Assert.Equal("Archive/2024/Scans", next.GetDestination(null));
+                    h.WhenOpen<AlfrescoTreeForm>(form =>
+                    {
+                        Pump(() => (bool)Field(form, "istLoaded"));
+                        Assert.Contains("Old", form.AlfrescoTreeView.TV.Nodes[0].Nodes.Cast<TreeNode>().Select(n => n.Text));
+                        Find<Button>(form, "btnCancel").PerformClick();
+                    });
+                    Find<Button>(h.Panel, "btnDestination").PerformClick();
+                    h.Raise();
+                }
+            });
+        }
+
+        static void Menu(Form form, string item)
+        {
+            ((ToolStripMenuItem)Field(form, item)).PerformClick();
+        }
+    }
+}

@@ -69,13 +69,13 @@ namespace StandardPlugin.Tests
 
         Exception failure;
 
-        /// <summary>Acts on a window of type T as soon as it shows (a dialog opened by the next call).</summary>
-        public void WhenOpen<T>(Action<T> act) where T : Form
+        /// <summary>Acts on a window of type T once it shows and is ready (a dialog opened by the next call).</summary>
+        public void WhenOpen<T>(Action<T> act, Func<T, bool> ready = null) where T : Form
         {
             System.Windows.Forms.Timer wait = new System.Windows.Forms.Timer { Interval = 100 };
             wait.Tick += (s, e) =>
             {
-                T form = Application.OpenForms.OfType<T>().FirstOrDefault(f => f.Visible);
+                T form = Application.OpenForms.OfType<T>().FirstOrDefault(f => f.Visible && (ready == null || ready(f)));
                 if (form == null) return;
                 wait.Dispose();
                 try { act(form); }

@@ -32,6 +32,10 @@ namespace Alfresco.WebServices
     public static class WebServiceFactory
     {
         internal static string Endpoint;
+
+        // Mono keeps a connection busy until its response is closed (.NET frees it once the body is read to the end),
+        // and the library reads its REST replies to the end without closing them: no limit, so no call waits for a connection.
+        static WebServiceFactory() { ServicePointManager.DefaultConnectionLimit = int.MaxValue; }
         public static RepositoryService getRepositoryService() { return new RepositoryService(); }
         public static ContentService getContentService() { return new ContentService(); }
         public static AuthoringService getAuthoringService() { return new AuthoringService(); }

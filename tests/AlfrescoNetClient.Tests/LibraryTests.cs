@@ -176,7 +176,7 @@ namespace AlfrescoNetClient.Tests
 
                 moved.DeleteDocument();
                 Assert.Empty(a.GetDocuments());
-                Assert.Null(r.Net.DocumentFromUuid(doc.reference.uuid));
+                Assert.Contains("does not exist", Assert.Throws<AlfrescoNetClientException>(() => r.Net.DocumentFromUuid(doc.reference.uuid)).InnerException.Message);
             }
         }
 

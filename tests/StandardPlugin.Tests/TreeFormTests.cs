@@ -19,30 +19,43 @@ namespace StandardPlugin.Tests
             {
                 using (Host h = new Host())
                 {
-                    AlfrescoNet client = h.Client();
-                    client.GetSpaceRoot().AddSubSpace("Archive", "Archive").AddSubSpace("2024", "2024");
-                    SpaceNode old = client.GetSpaceRoot().AddSubSpace("Old", "Old");
-                    h.Plugin.ShowUI(h.Panel);
+                    Console.WriteLine("CC start " + System.Net.ServicePointManager.FindServicePoint(new Uri(h.Url)).CurrentConnections);AlfrescoNet client = h.Client();Console.WriteLine("CC client " + System.Net.ServicePointManager.FindServicePoint(new Uri(h.Url)).CurrentConnections);
+                    client.GetSpaceRoot().AddSubSpace("Archive", "Archive").AddSubSpace("2024", "2024").AddSubSpace("Taken", "Taken");
+                    SpaceNode old = client.GetSpaceRoot().AddSubSpace("Old", "Old");Console.WriteLine("CC old " + System.Net.ServicePointManager.FindServicePoint(new Uri(h.Url)).CurrentConnections);
+                    h.Plugin.ShowUI(h.Panel);Console.WriteLine("CC showui " + System.Net.ServicePointManager.FindServicePoint(new Uri(h.Url)).CurrentConnections);
                     string cache = null;
                     h.WhenOpen<AlfrescoTreeForm>(form =>
                     {
-                        AlfrescoTree tree = form.AlfrescoTreeView;
+                        AlfrescoTree tree = form.AlfrescoTreeView;Console.WriteLine("CC form " + System.Net.ServicePointManager.FindServicePoint(new Uri(h.Url)).CurrentConnections);
                         Assert.Subset(tree.TV.Nodes[0].Nodes.Cast<TreeNode>().Select(n => n.Text).ToHashSet(), new[] { "Archive", "Old" }.ToHashSet());
                         TxtAutoControl auto = (TxtAutoControl)Field(form, "txtAutoControl");
                         TextBox search = Find<TextBox>(auto, "txtSearch");
                         search.Text = "2024";
                         typeof(TxtAutoControl).GetMethod("UpdateListBox", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(auto, null);
-//TMP                        Assert.Equal(new[] { "Archive/2024" }, Find<ListBox>(auto, "listBoxResults").Items.Cast<string>());
+                        Assert.Equal(new[] { "Archive/2024" }, Find<ListBox>(auto, "listBoxResults").Items.Cast<string>());
                         search.Text = "Archive/2024";
                         Menu(form, "jumpToToolStripMenuItem");
                         Assert.Equal("2024", tree.TV.SelectedNode.Text);
 
-                        h.WhenOpen<AddFolder>(add => { Find<TextBox>(add).Text = "Scans"; Find<Button>(add, "btnOK").PerformClick(); });
+                        h.WhenOpen<AddFolder>(add =>
+                        {
+                            foreach (string name in new[] { "a/b", "Taken", "Scans" })   // invalid, taken, new
+                            {
+                                Find<TextBox>(add).Text = name;
+                                Find<Button>(add, "btnOK").PerformClick();
+                            }
+                        });
                         Find<Button>(form, "btnCreateFolder").PerformClick();
                         Assert.Equal("Scans", tree.TV.SelectedNode.Text);
+                        Assert.Equal(2, h.Messages.Count);
+                        Assert.Contains("Taken", h.Messages[1]);
+
+                        client.SpaceFromPath("Archive/2024/Scans").AddSubSpace("Late", "Late");
                         Menu(form, "refreshToolStripMenuItem");
-                        Menu(form, "openInIfrescoToolStripMenuItem");
+                        Assert.Equal("Late", tree.TV.SelectedNode.Nodes[0].Text);
+                        Menu(form, "openInIfrescoToolStripMenuItem");   // the browser can't be had here: the space is found, no error
                         Menu(form, "openInAlfrescoToolStripMenuItem");
+                        Assert.Equal(2, h.Messages.Count);
                         Find<CheckBox>(form, "chkUseCache").Checked = true;
                         cache = (string)Field(tree, "cacheDocPath");
                         Find<Button>(form, "btnOK").PerformClick();
@@ -51,7 +64,6 @@ namespace StandardPlugin.Tests
                     h.Raise();
                     Assert.Equal("Archive/2024/Scans", h.Plugin.GetDestination(null));
                     Assert.True(File.Exists(cache));
-                    Assert.Empty(h.Messages);   // opening in the browser found the space
 
                     // The next start offers the path again, and the tree comes from the cache.
                     old.DeleteSpace();
@@ -64,6 +76,7 @@ namespace StandardPlugin.Tests
                     h.WhenOpen<AlfrescoTreeForm>(form =>
                     {
                         Assert.Contains("Old", form.AlfrescoTreeView.TV.Nodes[0].Nodes.Cast<TreeNode>().Select(n => n.Text));
+                        Assert.Equal("Archive/2024/Scans", Find<TextBox>(form, "txtSearch").Text);
                         Find<Button>(form, "btnCancel").PerformClick();
                     }, Loaded);
                     Find<Button>(h.Panel, "btnDestination").PerformClick();

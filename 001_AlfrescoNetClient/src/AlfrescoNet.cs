@@ -255,6 +255,7 @@ namespace AlfrescoNetClient
 
                 StreamReader _answer = new StreamReader(_response);
                 responseFromServerValue = _answer.ReadToEnd();
+                _answer.Close();
 
                 // Folders info
                 List<ObjectFolder> paths = new List<ObjectFolder>();
@@ -391,6 +392,7 @@ namespace AlfrescoNetClient
 
                 StreamReader _answer = new StreamReader(_response);
                 responseFromServerValue = _answer.ReadToEnd();
+                _answer.Close();
 
                 if (responseFromServerValue != String.Empty)
                 {
@@ -451,6 +453,7 @@ namespace AlfrescoNetClient
 
                 StreamReader _answer = new StreamReader(_response);
                 responseFromServerValue = _answer.ReadToEnd();
+                _answer.Close();
 
                 if (responseFromServerValue != String.Empty)
                 {
@@ -510,6 +513,7 @@ namespace AlfrescoNetClient
                 
                 StreamReader _answer = new StreamReader(_response);
                 responseFromServerValue = _answer.ReadToEnd();
+                _answer.Close();
                 if (responseFromServerValue != String.Empty)
                 {
                     // Extract the list from the answer
@@ -658,6 +662,7 @@ namespace AlfrescoNetClient
 
                 StreamReader _answer = new StreamReader(_response);
                 responseFromServerValue = _answer.ReadToEnd();
+                _answer.Close();
                 
                 // get ref from response
                 int firstDelimiter = responseFromServerValue.IndexOf("SpacesStore/");
@@ -738,6 +743,7 @@ namespace AlfrescoNetClient
 
                 StreamReader _answer = new StreamReader(_response);
                 _answer.ReadToEnd();
+                _answer.Close();
                 result = true;
             }
             catch (Exception ex)

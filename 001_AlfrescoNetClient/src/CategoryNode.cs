@@ -92,6 +92,7 @@ namespace AlfrescoNetClient
                 StreamReader sr = new StreamReader(szReadStream);
                 //Get the reply as a string
                 reply = sr.ReadToEnd();
+                sr.Close();
 
                 //try to find the node ref inside the results
                 int index1 = reply.IndexOf("Node Ref:");

@@ -202,6 +202,7 @@ namespace AlfrescoNetClient
                     Stream responseStream = request.GetResponse().GetResponseStream();
                     var reader = new StreamReader(responseStream);
                     reader.ReadToEnd();
+                    reader.Close();
                 }
                 catch (Exception ex)
                 {
@@ -686,6 +687,7 @@ namespace AlfrescoNetClient
                 var reader = new StreamReader(responseStream);
 
                 ret = reader.ReadToEnd();
+                reader.Close();
 
                 // An empty response leaves the list empty, so the method returns an empty array.
                 if (ret != "")

@@ -474,6 +474,7 @@ namespace AlfrescoNetClient
                 Stream stream = httpWReq.GetResponse().GetResponseStream();
                 StreamReader reader = new StreamReader(stream);
                 result = reader.ReadToEnd();
+                reader.Close();
                 //get the id of the new file from the server reply
                 //result contains an URL to the newly created documents and extract id of the document from this URL
                 string idnode = "";
@@ -608,6 +609,7 @@ namespace AlfrescoNetClient
                 Stream stream = httpWReq.GetResponse().GetResponseStream();
                 StreamReader reader = new StreamReader(stream);
                 result = reader.ReadToEnd();
+                reader.Close();
                 //get the id of the new file from the server reply
                 //result contains an URL to the newly created documents and extract id of the document from this URL
                 string idnode = "";

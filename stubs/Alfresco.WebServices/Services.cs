@@ -33,8 +33,8 @@ namespace Alfresco.WebServices
     {
         internal static string Endpoint;
 
-        // Mono keeps a connection busy until its response is closed (.NET frees it once the body is read to the end),
-        // and the library reads its REST replies to the end without closing them: no limit, so no call waits for a connection.
+        // Mono keeps a connection busy until its response is closed, and the library leaves the replies of failed REST
+        // calls (WebException.Response) and of downloads open: no limit, so no call waits for a connection.
         static WebServiceFactory() { ServicePointManager.DefaultConnectionLimit = int.MaxValue; }
         public static RepositoryService getRepositoryService() { return new RepositoryService(); }
         public static ContentService getContentService() { return new ContentService(); }

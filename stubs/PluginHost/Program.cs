@@ -21,6 +21,12 @@ namespace PluginHost
             string folder = args.Length > 2 ? args[2] : AppDomain.CurrentDomain.BaseDirectory;
             XmlDocument settings = new XmlDocument();
             settings.Load(args[0]);
+            // A plug-in's own libraries are found beside it.
+            AppDomain.CurrentDomain.AssemblyResolve += (s, e) =>
+            {
+                string dll = Path.Combine(Path.GetFullPath(folder), new AssemblyName(e.Name).Name + ".dll");
+                return File.Exists(dll) ? Assembly.LoadFrom(dll) : null;
+            };
 
             Form form = new Form();
             form.Text = "Plug-in host";

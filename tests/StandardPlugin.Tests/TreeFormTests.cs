@@ -19,14 +19,14 @@ namespace StandardPlugin.Tests
             {
                 using (Host h = new Host())
                 {
-                    Console.WriteLine("CC start " + System.Net.ServicePointManager.FindServicePoint(new Uri(h.Url)).CurrentConnections);AlfrescoNet client = h.Client();Console.WriteLine("CC client " + System.Net.ServicePointManager.FindServicePoint(new Uri(h.Url)).CurrentConnections);
+                    AlfrescoNet client = h.Client();
                     client.GetSpaceRoot().AddSubSpace("Archive", "Archive").AddSubSpace("2024", "2024").AddSubSpace("Taken", "Taken");
-                    SpaceNode old = client.GetSpaceRoot().AddSubSpace("Old", "Old");Console.WriteLine("CC old " + System.Net.ServicePointManager.FindServicePoint(new Uri(h.Url)).CurrentConnections);
-                    h.Plugin.ShowUI(h.Panel);Console.WriteLine("CC showui " + System.Net.ServicePointManager.FindServicePoint(new Uri(h.Url)).CurrentConnections);
+                    SpaceNode old = client.GetSpaceRoot().AddSubSpace("Old", "Old");
+                    h.Plugin.ShowUI(h.Panel);
                     string cache = null;
                     h.WhenOpen<AlfrescoTreeForm>(form =>
                     {
-                        AlfrescoTree tree = form.AlfrescoTreeView;Console.WriteLine("CC form " + System.Net.ServicePointManager.FindServicePoint(new Uri(h.Url)).CurrentConnections);
+                        AlfrescoTree tree = form.AlfrescoTreeView;
                         Assert.Subset(tree.TV.Nodes[0].Nodes.Cast<TreeNode>().Select(n => n.Text).ToHashSet(), new[] { "Archive", "Old" }.ToHashSet());
                         TxtAutoControl auto = (TxtAutoControl)Field(form, "txtAutoControl");
                         TextBox search = Find<TextBox>(auto, "txtSearch");

@@ -36,7 +36,7 @@ namespace StandardPlugin.Tests
 
         public Host(string password = "admin", bool connect = true)
         {
-            Registry(null);
+            ClearRegistry();
             string prefix = RepositoryServer.Server.FreePrefix();
             Server = new RepositoryServer.Server(prefix);
             Url = prefix.TrimEnd('/');
@@ -97,16 +97,14 @@ namespace StandardPlugin.Tests
             Server.Dispose();
         }
 
-        /// <summary>The plug-in's registry key "Standard\sub" (removed first when sub is null).</summary>
-        public static Microsoft.Win32.RegistryKey Registry(string sub)
+        /// <summary>Removes the plug-in's keys SOFTWARE\&lt;maker&gt;\&lt;product&gt;\Standard that an earlier run left.</summary>
+        public static void ClearRegistry()
         {
-            const string key = @"SOFTWARE\GalviVel\ifresco Profiler\Standard";
-            if (sub == null)
-            {
-                Microsoft.Win32.Registry.CurrentUser.DeleteSubKeyTree(key, false);
-                return null;
-            }
-            return Microsoft.Win32.Registry.CurrentUser.CreateSubKey(key + "\\" + sub);
+            using (var software = Microsoft.Win32.Registry.CurrentUser.CreateSubKey("SOFTWARE"))
+                foreach (string maker in software.GetSubKeyNames())
+                    using (var m = software.OpenSubKey(maker, true))
+                        foreach (string product in m.GetSubKeyNames())
+                            m.DeleteSubKeyTree(product + @"\Standard", false);
         }
 
         public static T Find<T>(Control root, string name = null) where T : Control

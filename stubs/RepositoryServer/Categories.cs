@@ -23,7 +23,7 @@ namespace RepositoryServer
                 foreach (AppliedCategory applied in categories ?? new AppliedCategory[0])
                 {
                     string[] refs = (applied.categories ?? new Reference[0]).Select(Resolve)
-                        .Select(c => c.Type == Q("cm:category") ? "workspace://" + c.Store + "/" + c.Uuid : throw new ArgumentException("Not a category: " + c.Name))
+                        .Select(c => c.Type == Q("cm:category") ? NodeRef(c) : throw new ArgumentException("Not a category: " + c.Name))
                         .Distinct().ToArray();
                     AddAspect(node, applied.classification, new[] { new NamedValue { name = Q("cm:categories"), isMultiValue = true, values = refs } });
                 }
@@ -49,7 +49,7 @@ namespace RepositoryServer
             string name = PostedName(call);
             RepoNode category = CreateNode(parent, Constants.SUBCATEGORIES, Constants.createQNameString(Constants.NAMESPACE_CONTENT_MODEL, name),
                 Q("cm:category"), new[] { new NamedValue { name = Constants.PROP_NAME, value = name } });
-            return JsonConvert.SerializeObject(new { message = "Node Ref: workspace://" + category.Store + "/" + category.Uuid });
+            return JsonConvert.SerializeObject(new { message = "Node Ref: " + NodeRef(category) });
         }
 
         /// <summary>The subcategories at a category path (names below cm:generalclassifiable) as {"totalResults": n, "items": [...]}.</summary>
@@ -62,7 +62,7 @@ namespace RepositoryServer
                     ?? throw new KeyNotFoundException("Category does not exist: " + match.Groups[1].Value);
             var items = category.Children.Where(c => c.Type == Q("cm:category")).OrderBy(c => c.Name, StringComparer.OrdinalIgnoreCase).Select(c => new
             {
-                nodeRef = "workspace://" + c.Store + "/" + c.Uuid, name = c.Name, description = c.Get(Constants.PROP_DESCRIPTION),
+                nodeRef = NodeRef(c), name = c.Name, description = c.Get(Constants.PROP_DESCRIPTION),
                 hasChildren = c.Children.Any(s => s.Type == Q("cm:category"))
             });
             return "{\"totalResults\": " + items.Count() + ", \"items\": " + JsonConvert.SerializeObject(items) + "}";

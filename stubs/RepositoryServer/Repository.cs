@@ -119,6 +119,12 @@ namespace RepositoryServer
             return segments;
         }
 
+        /// <summary>"workspace://&lt;store&gt;/&lt;uuid&gt;"</summary>
+        public static string NodeRef(RepoNode node) { return "workspace://" + node.Store + "/" + node.Uuid; }
+
+        /// <summary>The uuid at the end of a node ref.</summary>
+        public static string UuidOf(string nodeRef) { return nodeRef.Substring(nodeRef.LastIndexOf('/') + 1); }
+
         public Reference Ref(RepoNode node)
         {
             return new Reference { store = new Store { scheme = "workspace", address = node.Store }, uuid = node.Uuid, path = Path(node) };

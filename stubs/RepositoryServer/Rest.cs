@@ -42,14 +42,14 @@ namespace RepositoryServer
             RepoNode node;
             if (field("updatenoderef") != null)
             {
-                node = Resolve(new Alfresco.WebServices.Reference { uuid = field("updatenoderef").Substring(field("updatenoderef").LastIndexOf('/') + 1) });
+                node = Resolve(new Alfresco.WebServices.Reference { uuid = UuidOf(field("updatenoderef")) });
                 WriteContent(node, file, field("contenttype"));
                 OnNewVersion(node, field("majorVersion") == "true", field("description"));
             }
             else
             {
                 string destination = field("destination") ?? throw new ArgumentException("destination missing");
-                RepoNode parent = Resolve(new Alfresco.WebServices.Reference { uuid = destination.Substring(destination.LastIndexOf('/') + 1) });
+                RepoNode parent = Resolve(new Alfresco.WebServices.Reference { uuid = UuidOf(destination) });
                 string name = field("filename");
                 node = parent.Children.FirstOrDefault(c => string.Equals(c.Name, name, StringComparison.OrdinalIgnoreCase));
                 if (node != null && field("overwrite") != "true") throw new InvalidOperationException("File exists: " + name);
@@ -60,7 +60,7 @@ namespace RepositoryServer
             }
             return JsonConvert.SerializeObject(new
             {
-                nodeRef = "workspace://SpacesStore/" + node.Uuid, fileName = node.Name,
+                nodeRef = NodeRef(node), fileName = node.Name,
                 status = new { code = 200, name = "OK", description = "File uploaded successfully" }
             });
         }

@@ -14,8 +14,6 @@ namespace RepositoryServer
     {
         RepoNode TagRoot { get { return Resolve(new Reference { path = "/cm:categoryRoot/cm:taggable" }); } }
 
-        static string NodeRef(RepoNode node) { return "workspace://" + node.Store + "/" + node.Uuid; }
-
         /// <summary>All tags: [{"name": .., "nodeRef": ..}], sorted by name.</summary>
         [Rest("GET", @"^service/api/tags/workspace/SpacesStore$")]
         string Tags(Call call, Match match)
@@ -40,7 +38,7 @@ namespace RepositoryServer
         {
             NamedValue tags = Resolve(new Reference { uuid = match.Groups[1].Value }).Prop(Q("cm:taggable"));
             IEnumerable<string> refs = tags == null ? new string[0] : tags.values ?? new[] { tags.value };
-            return JsonConvert.SerializeObject(refs.Select(r => { RepoNode t; return r != null && nodes.TryGetValue(r.Substring(r.LastIndexOf('/') + 1), out t) ? t.Name : null; })
+            return JsonConvert.SerializeObject(refs.Select(r => { RepoNode t; return r != null && nodes.TryGetValue(UuidOf(r), out t) ? t.Name : null; })
                 .Where(name => name != null));
         }
     }

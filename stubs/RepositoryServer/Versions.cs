@@ -62,7 +62,7 @@ namespace RepositoryServer
             foreach (NamedValue p in node.Properties) frozen.Set(p);
             frozen.Aspects.AddRange(node.Aspects);
             frozen.Set(Q("sys:node-uuid"), frozen.Uuid);
-            frozen.Set(FrozenFrom, "workspace://SpacesStore/" + node.Uuid);
+            frozen.Set(FrozenFrom, NodeRef(node));
             frozen.Set(Q("ver2:versionLabel"), label);
             frozen.Set(Q("ver2:versionType"), major ? "MAJOR" : "MINOR");
             frozen.Set(Q("ver2:versionDescription"), description);
@@ -88,14 +88,14 @@ namespace RepositoryServer
             List<RepoNode> originals = Select(items), copies = new List<RepoNode>();
             foreach (RepoNode original in originals)
             {
-                if (original.Aspects.Contains(WorkingCopy) || nodes.Values.Any(n => n.Get(CopiedFrom) == "workspace://SpacesStore/" + original.Uuid && n.Store == "SpacesStore"))
+                if (original.Aspects.Contains(WorkingCopy) || nodes.Values.Any(n => n.Get(CopiedFrom) == NodeRef(original) && n.Store == "SpacesStore"))
                     throw new InvalidOperationException("Node is already checked out: " + original.Name);
                 string name = System.IO.Path.GetFileNameWithoutExtension(original.Name) + " (Working Copy)" + System.IO.Path.GetExtension(original.Name);
                 RepoNode copy = CreateNode(destination == null ? original.Parent : Resolve(destination), original.AssocType,
                     Constants.createQNameString(Constants.NAMESPACE_CONTENT_MODEL, name), original.Type, new[] { new NamedValue { name = Constants.PROP_NAME, value = name } });
                 CopyState(original, copy);
                 copy.Aspects.AddRange(original.Aspects.Except(copy.Aspects));
-                copy.Set(CopiedFrom, "workspace://SpacesStore/" + original.Uuid);
+                copy.Set(CopiedFrom, NodeRef(original));
                 AddAspect(copy, WorkingCopy, new[] { new NamedValue { name = Q("cm:workingCopyOwner"), value = currentUser } });
                 copies.Add(copy);
             }
@@ -111,7 +111,7 @@ namespace RepositoryServer
             foreach (RepoNode copy in copies)
             {
                 if (!copy.Aspects.Contains(WorkingCopy)) throw new InvalidOperationException("Node is not a working copy: " + copy.Name);
-                RepoNode original = Resolve(new Reference { uuid = copy.Get(CopiedFrom).Substring(copy.Get(CopiedFrom).LastIndexOf('/') + 1) });
+                RepoNode original = Resolve(new Reference { uuid = UuidOf(copy.Get(CopiedFrom)) });
                 if (!original.Aspects.Contains(Constants.ASPECT_VERSIONABLE)) AddAspect(original, Constants.ASPECT_VERSIONABLE, null);
                 CopyState(copy, original);
                 original.Aspects.AddRange(copy.Aspects.Except(original.Aspects).Where(a => a != WorkingCopy));

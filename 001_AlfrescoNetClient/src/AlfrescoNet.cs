@@ -218,6 +218,7 @@ namespace AlfrescoNetClient
                 {
                     DocumentNode.CopyStreamWeb(stream, fileStream);
                 }
+                response.Close();
             }
             catch (Exception ex)
             {

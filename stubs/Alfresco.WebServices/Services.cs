@@ -33,9 +33,6 @@ namespace Alfresco.WebServices
     {
         internal static string Endpoint;
 
-        // Mono keeps a connection busy until its response is closed, and the library leaves the replies of failed REST
-        // calls (WebException.Response) and of downloads open: no limit, so no call waits for a connection.
-        static WebServiceFactory() { ServicePointManager.DefaultConnectionLimit = int.MaxValue; }
         public static RepositoryService getRepositoryService() { return new RepositoryService(); }
         public static ContentService getContentService() { return new ContentService(); }
         public static AuthoringService getAuthoringService() { return new AuthoringService(); }

@@ -147,6 +147,7 @@ namespace AlfrescoNetClient
                     throw new AlfrescoNetClientException(Resource.msgConnect, ex);
                 }
             }
+            isValid = false;
         }
 
         /// <summary>

@@ -972,9 +972,9 @@ namespace AlfrescoNetClient
                         string metaname = nodes[0].properties[i].name.Substring(position + 1);
                         string metadata = "";
 
-                        if (base.properties[i].isMultiValue == true)
+                        if (nodes[0].properties[i].isMultiValue == true)
                         {
-                            foreach (String s in base.properties[i].values)
+                            foreach (String s in nodes[0].properties[i].values)
                             {
                                 // Multiple values are joined with single spaces, and a space is
                                 // left at the end. For example, the values a and b give "a b ".

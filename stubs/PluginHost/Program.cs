@@ -76,12 +76,18 @@ namespace PluginHost
             {
                 XmlElement context = new XmlDocument().CreateElement("upload-context");
                 plugin.GetUploadContext(context);
+                plugin.UploadContext = context;
                 if (Path.GetExtension(document).ToLower() == ".pdf")
                 {
                     plugin.PrepareDocument(document, context["stamp"].GetAttribute("text"));
                 }
                 string reference = plugin.Upload(context);
                 status.Text = reference == null ? "Upload failed" : "Uploaded: " + reference;
+                // A successful upload readies the panel for the next document.
+                if (reference != null && plugin.CanClearFields())
+                {
+                    plugin.ClearFields();
+                }
             };
             settingsButton.Click += (s, e) =>
             {

@@ -12,6 +12,7 @@ namespace PluginInterface
     string DocumentPath { get; set; }
     ifrescoSettings IfrescoSettings { get; set; }
     bool IsConnected { get; }
+    XmlElement UploadContext { get; set; }
 
     event EventHandler EnableUpload;
     event EventHandler StringChanged;

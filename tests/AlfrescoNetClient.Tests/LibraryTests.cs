@@ -24,9 +24,13 @@ namespace AlfrescoNetClient.Tests
                 r.Net.Connect(r.Endpoint, "admin", "admin");
                 r.Net.Disconnect();
                 Assert.False(AuthenticationUtils.IsSessionValid);
-                // The library still holds its flag; the server refuses the call without a ticket.
-                Assert.Throws<AlfrescoNetClientException>(() => r.Net.GetSpaceRoot());
-                Assert.Equal(NoConnection, Assert.Throws<AlfrescoNetClientException>(() => new AlfrescoNet().GetSpaceRoot()).Message);
+                Assert.False(r.Net.IsValid);
+                Assert.Equal(NoConnection, Assert.Throws<AlfrescoNetClientException>(() => r.Net.GetSpaceRoot()).Message);
+                // Connect logs in again after Disconnect, and Dispose after Disconnect ends nothing.
+                Assert.True(r.Net.Connect(r.Endpoint, "admin", "admin"));
+                Assert.NotNull(r.Net.GetSpaceRoot());
+                r.Net.Disconnect();
+                r.Net.Dispose();
 
                 AlfrescoNet other = new AlfrescoNet();
                 other.Connect(r.Endpoint, "admin", "admin");
@@ -187,7 +191,7 @@ namespace AlfrescoNetClient.Tests
             {
                 DocumentNode doc = r.Space("M").RESTUpload(r.File("m.txt", "m"), "text/plain", "en-us");
                 doc.SetMetadata(new[] { new MetaData("title", "Budget", Constants.NAMESPACE_CONTENT_MODEL), new MetaData("author", 12, Constants.NAMESPACE_CONTENT_MODEL) });
-                doc = r.Net.DocumentFromUuid(doc.reference.uuid);
+                // Read again on the same node, whose cached properties lack the two added ones.
                 MetaData[] meta = doc.GetMetadata();
                 Assert.Equal("Budget", meta.Single(m => m.Name == "title").Value);
                 Assert.Equal("12", meta.Single(m => m.Name == "author").Value);

@@ -30,6 +30,10 @@ namespace StandardPlugin.Tests
                 {
                     Assert.False(h.Plugin.IsConnected);
                     Assert.Single(h.Messages);
+                    // Unconnected, the panel's destination button opens nothing.
+                    h.Plugin.ShowUI(h.Panel);
+                    Find<Button>(h.Panel, "btnDestination").PerformClick();
+                    Assert.Empty(Application.OpenForms.OfType<AlfrescoTreeForm>());
                 }
             });
         }

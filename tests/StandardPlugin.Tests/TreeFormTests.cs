@@ -1,4 +1,5 @@
 using System;
+using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -58,6 +59,7 @@ namespace StandardPlugin.Tests
                         Assert.Equal(2, h.Messages.Count);
                         Find<CheckBox>(form, "chkUseCache").Checked = true;
                         cache = (string)Field(tree, "cacheDocPath");
+                        form.Location = new Point(30, 10);
                         Find<Button>(form, "btnOK").PerformClick();
                     }, Loaded);
                     Find<Button>(h.Panel, "btnDestination").PerformClick();
@@ -75,6 +77,8 @@ namespace StandardPlugin.Tests
                     Assert.Equal("Archive/2024/Scans", next.GetDestination(null));
                     h.WhenOpen<AlfrescoTreeForm>(form =>
                     {
+                        // The form reopens where it was closed.
+                        Assert.Equal(new Point(30, 10), form.Location);
                         Assert.Contains("Old", form.AlfrescoTreeView.TV.Nodes[0].Nodes.Cast<TreeNode>().Select(n => n.Text));
                         Assert.Equal("Archive/2024/Scans", Find<TextBox>(form, "txtSearch").Text);
                         Find<Button>(form, "btnCancel").PerformClick();

@@ -24,6 +24,7 @@ namespace MSG2AlfrescoAddIn
             this.alf = alf;
             this.parentSpace = parentSpace;
             this.Owner = owner;
+            this.StartPosition = FormStartPosition.CenterParent;
             this.Text = Resources.addFolder;
             this.FormBorderStyle = FormBorderStyle.FixedDialog;
             this.lblName = new Label();

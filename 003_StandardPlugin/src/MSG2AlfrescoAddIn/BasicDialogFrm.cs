@@ -36,7 +36,8 @@ namespace MSG2AlfrescoAddIn
             this.MinimizeBox = false;
             this.MaximizeBox = false;
             this.ShowInTaskbar = false;
-            this.StartPosition = FormStartPosition.CenterParent;
+            // Each dialog places itself: the tree form at its stored position, AddFolder on its owner.
+            this.StartPosition = FormStartPosition.Manual;
         }
 
         /// <summary>

@@ -350,6 +350,11 @@ namespace StandardPlugin
 
     private void btnDestination_Click(object sender, EventArgs e)
     {
+      // The plug-in and its client are set by Init, after a successful connect.
+      if (this.plugin==null)
+      {
+        return;
+      }
       using (AlfrescoTreeForm form = new AlfrescoTreeForm(this.alf, this.plugin.IfrescoSettings.Url, this.plugin.IfrescoSettings.User, this.plugin.IfrescoSettings.Password, this.GetDestination(), this.plugin))
       {
         if ((form.ShowDialog(this)==DialogResult.OK)&&(form.DestinationFolder!=null))

@@ -49,10 +49,7 @@ namespace RepositoryServer
             if (!fields.TryGetValue("sourceDirectory", out source) || !Directory.Exists(source))
                 throw new DirectoryNotFoundException("Source directory does not exist: " + source);
             if (!fields.TryGetValue("targetPath", out target)) throw new ArgumentException("targetPath missing");
-            RepoNode space = storeRoots["SpacesStore"];
-            foreach (string name in target.Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries))
-                space = space.Children.FirstOrDefault(c => c.Type == Constants.TYPE_FOLDER && c.Name == name)
-                    ?? throw new KeyNotFoundException("Target space does not exist: " + target);
+            RepoNode space = Descend(storeRoots["SpacesStore"], target, Constants.TYPE_FOLDER, "Target space does not exist: ");
             int count = Import(new DirectoryInfo(source), space);
             call.ContentType = "text/html; charset=utf-8";
             return "<html><body>Bulk import of " + HttpUtility.HtmlEncode(source) + " into " + HttpUtility.HtmlEncode(target)
@@ -62,23 +59,20 @@ namespace RepositoryServer
         int Import(DirectoryInfo folder, RepoNode space)
         {
             int count = 0;
-            Func<string, RepoNode> existing = name => space.Children.FirstOrDefault(c => string.Equals(c.Name, name, StringComparison.OrdinalIgnoreCase));
             foreach (DirectoryInfo sub in folder.GetDirectories().OrderBy(d => d.Name, StringComparer.Ordinal))
             {
-                RepoNode child = existing(sub.Name);
+                RepoNode child = ChildNamed(space, sub.Name);
                 if (child == null)
                 {
-                    child = CreateNode(space, Constants.ASSOC_CONTAINS, Constants.createQNameString(Constants.NAMESPACE_CONTENT_MODEL, sub.Name),
-                        Constants.TYPE_FOLDER, new[] { new NamedValue { name = Constants.PROP_NAME, value = sub.Name } });
+                    child = CreateNamed(space, Constants.ASSOC_CONTAINS, Constants.TYPE_FOLDER, sub.Name);
                     count++;
                 }
                 if (child.Type != Constants.TYPE_FOLDER) throw new InvalidOperationException("A file holds the folder's name: " + sub.Name);
                 count += Import(sub, child);
             }
-            foreach (FileInfo file in folder.GetFiles().OrderBy(f => f.Name, StringComparer.Ordinal).Where(f => existing(f.Name) == null))
+            foreach (FileInfo file in folder.GetFiles().OrderBy(f => f.Name, StringComparer.Ordinal).Where(f => ChildNamed(space, f.Name) == null))
             {
-                RepoNode node = CreateNode(space, Constants.ASSOC_CONTAINS, Constants.createQNameString(Constants.NAMESPACE_CONTENT_MODEL, file.Name),
-                    Constants.TYPE_CONTENT, new[] { new NamedValue { name = Constants.PROP_NAME, value = file.Name } });
+                RepoNode node = CreateNamed(space, Constants.ASSOC_CONTAINS, Constants.TYPE_CONTENT, file.Name);
                 WriteContent(node, File.ReadAllBytes(file.FullName), null);
                 count++;
             }

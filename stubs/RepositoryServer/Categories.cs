@@ -47,8 +47,7 @@ namespace RepositoryServer
             RepoNode parent = Resolve(new Reference { uuid = match.Groups[3].Value });
             if (parent.Type != Q("cm:category")) throw new ArgumentException("Not a category: " + parent.Name);
             string name = PostedName(call);
-            RepoNode category = CreateNode(parent, Constants.SUBCATEGORIES, Constants.createQNameString(Constants.NAMESPACE_CONTENT_MODEL, name),
-                Q("cm:category"), new[] { new NamedValue { name = Constants.PROP_NAME, value = name } });
+            RepoNode category = CreateNamed(parent, Constants.SUBCATEGORIES, Q("cm:category"), name);
             return JsonConvert.SerializeObject(new { message = "Node Ref: " + NodeRef(category) });
         }
 
@@ -56,10 +55,8 @@ namespace RepositoryServer
         [Rest("GET", @"^service/slingshot/doclib/categorynode/node/workspace/SpacesStore/company_home(/.*)?$")]
         string CategoryChildren(Call call, Match match)
         {
-            RepoNode category = Resolve(new Reference { path = "/cm:categoryRoot/cm:generalclassifiable" });
-            foreach (string name in match.Groups[1].Value.Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries))
-                category = category.Children.FirstOrDefault(c => c.Type == Q("cm:category") && c.Name == name)
-                    ?? throw new KeyNotFoundException("Category does not exist: " + match.Groups[1].Value);
+            RepoNode category = Descend(Resolve(new Reference { path = "/cm:categoryRoot/cm:generalclassifiable" }), match.Groups[1].Value,
+                Q("cm:category"), "Category does not exist: ");
             var items = category.Children.Where(c => c.Type == Q("cm:category")).OrderBy(c => c.Name, StringComparer.OrdinalIgnoreCase).Select(c => new
             {
                 nodeRef = NodeRef(c), name = c.Name, description = c.Get(Constants.PROP_DESCRIPTION),

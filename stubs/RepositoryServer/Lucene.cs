@@ -113,7 +113,7 @@ namespace RepositoryServer
                 {
                     NamedValue categories = n.Prop(Q("cm:categories"));
                     return categories != null && categories.values != null && categories.values
-                        .Select(r => { RepoNode c; nodes.TryGetValue(UuidOf(r), out c); return c; })
+                        .Select(Find)
                         .Any(c => c != null && MatchSteps(Segments(c), 0, steps, 0));
                 };
             }

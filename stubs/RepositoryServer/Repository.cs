@@ -176,6 +176,27 @@ namespace RepositoryServer
             return result;
         }
 
+        /// <summary>A node by its node ref, or null when there is none.</summary>
+        RepoNode Find(string nodeRef)
+        {
+            RepoNode node;
+            return nodeRef != null && nodes.TryGetValue(UuidOf(nodeRef), out node) ? node : null;
+        }
+
+        /// <summary>The child of that name (case aside), or null.</summary>
+        static RepoNode ChildNamed(RepoNode parent, string name)
+        {
+            return parent.Children.FirstOrDefault(c => string.Equals(c.Name, name, StringComparison.OrdinalIgnoreCase));
+        }
+
+        /// <summary>The node reached by the '/'-separated names, each a child of the given type; a missing one throws.</summary>
+        static RepoNode Descend(RepoNode node, string path, string type, string missing)
+        {
+            foreach (string name in path.Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries))
+                node = node.Children.FirstOrDefault(c => c.Type == type && c.Name == name) ?? throw new KeyNotFoundException(missing + path);
+            return node;
+        }
+
         static void CheckUnique(RepoNode parent, string name, RepoNode except)
         {
             if (parent.Children.Any(c => c != except && string.Equals(c.Name, name, StringComparison.OrdinalIgnoreCase)))
@@ -198,6 +219,13 @@ namespace RepositoryServer
             parent.Children.Add(node);
             nodes[node.Uuid] = node;
             return node;
+        }
+
+        /// <summary>A node named as its cm: association name.</summary>
+        RepoNode CreateNamed(RepoNode parent, string assocType, string type, string name)
+        {
+            return CreateNode(parent, assocType, Constants.createQNameString(Constants.NAMESPACE_CONTENT_MODEL, name), type,
+                new[] { new NamedValue { name = Constants.PROP_NAME, value = name } });
         }
 
         public void SetProperties(RepoNode node, IEnumerable<NamedValue> properties)

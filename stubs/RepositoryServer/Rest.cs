@@ -51,11 +51,10 @@ namespace RepositoryServer
                 string destination = field("destination") ?? throw new ArgumentException("destination missing");
                 RepoNode parent = Resolve(new Alfresco.WebServices.Reference { uuid = UuidOf(destination) });
                 string name = field("filename");
-                node = parent.Children.FirstOrDefault(c => string.Equals(c.Name, name, StringComparison.OrdinalIgnoreCase));
+                node = ChildNamed(parent, name);
                 if (node != null && field("overwrite") != "true") throw new InvalidOperationException("File exists: " + name);
                 if (node == null)
-                    node = CreateNode(parent, Constants.ASSOC_CONTAINS, Constants.createQNameString(Constants.NAMESPACE_CONTENT_MODEL, name), Constants.TYPE_CONTENT,
-                        new[] { new Alfresco.WebServices.NamedValue { name = Constants.PROP_NAME, value = name } });
+                    node = CreateNamed(parent, Constants.ASSOC_CONTAINS, Constants.TYPE_CONTENT, name);
                 WriteContent(node, file, field("contenttype"));
             }
             return JsonConvert.SerializeObject(new

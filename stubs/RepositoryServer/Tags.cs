@@ -26,9 +26,8 @@ namespace RepositoryServer
         string CreateTag(Call call, Match match)
         {
             string name = PostedName(call);
-            RepoNode tag = TagRoot.Children.FirstOrDefault(t => string.Equals(t.Name, name, StringComparison.OrdinalIgnoreCase))
-                ?? CreateNode(TagRoot, Q("cm:subcategories"), Constants.createQNameString(Constants.NAMESPACE_CONTENT_MODEL, name), Q("cm:category"),
-                    new[] { new NamedValue { name = Constants.PROP_NAME, value = name } });
+            RepoNode root = TagRoot;
+            RepoNode tag = ChildNamed(root, name) ?? CreateNamed(root, Constants.SUBCATEGORIES, Q("cm:category"), name);
             return JsonConvert.SerializeObject(new { name = tag.Name, nodeRef = NodeRef(tag) });
         }
 
@@ -38,8 +37,7 @@ namespace RepositoryServer
         {
             NamedValue tags = Resolve(new Reference { uuid = match.Groups[1].Value }).Prop(Q("cm:taggable"));
             IEnumerable<string> refs = tags == null ? new string[0] : tags.values ?? new[] { tags.value };
-            return JsonConvert.SerializeObject(refs.Select(r => { RepoNode t; return r != null && nodes.TryGetValue(UuidOf(r), out t) ? t.Name : null; })
-                .Where(name => name != null));
+            return JsonConvert.SerializeObject(refs.Select(Find).Where(t => t != null).Select(t => t.Name));
         }
     }
 }

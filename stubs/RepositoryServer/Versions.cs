@@ -91,8 +91,7 @@ namespace RepositoryServer
                 if (original.Aspects.Contains(WorkingCopy) || nodes.Values.Any(n => n.Get(CopiedFrom) == NodeRef(original) && n.Store == "SpacesStore"))
                     throw new InvalidOperationException("Node is already checked out: " + original.Name);
                 string name = System.IO.Path.GetFileNameWithoutExtension(original.Name) + " (Working Copy)" + System.IO.Path.GetExtension(original.Name);
-                RepoNode copy = CreateNode(destination == null ? original.Parent : Resolve(destination), original.AssocType,
-                    Constants.createQNameString(Constants.NAMESPACE_CONTENT_MODEL, name), original.Type, new[] { new NamedValue { name = Constants.PROP_NAME, value = name } });
+                RepoNode copy = CreateNamed(destination == null ? original.Parent : Resolve(destination), original.AssocType, original.Type, name);
                 CopyState(original, copy);
                 copy.Aspects.AddRange(original.Aspects.Except(copy.Aspects));
                 copy.Set(CopiedFrom, NodeRef(original));

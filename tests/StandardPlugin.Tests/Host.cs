@@ -123,18 +123,6 @@ namespace StandardPlugin.Tests
             return o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
         }
 
-        /// <summary>Lets the window work until the condition holds.</summary>
-        public static void Pump(Func<bool> until, int ms = 20000)
-        {
-            DateTime end = DateTime.Now.AddMilliseconds(ms);
-            while (!until())
-            {
-                if (DateTime.Now > end) throw new TimeoutException();
-                Application.DoEvents();
-                Thread.Sleep(20);
-            }
-        }
-
         /// <summary>A one-page A4 PDF, turned by the given rotation.</summary>
         public static string Pdf(string name, int rotation = 0)
         {

@@ -20,6 +20,8 @@ namespace UpdateClonePlugins {
 
 				if (args.Length > 1 && args[1].ToLower() == "update") {
 					try {
+						// A copy that fails keeps the key, so that the update can run again.
+						bool failed = false;
 						using (RegistryKey classesSubKey = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\GalviVel\ifresco Profiler\UpdateClonePlugins")) {
 							if (classesSubKey.GetValueNames().Length > 0) {
 								foreach (string key in classesSubKey.GetValueNames()) {
@@ -28,6 +30,7 @@ namespace UpdateClonePlugins {
 										try {
 											File.Copy(Path.Combine(pluginPath, "StandardPlugin.dll"), targetFile, true);
 										} catch {
+											failed = true;
 											MessageBox.Show(UpdateClonePlugins.Properties.Resources.closeIfresco, UpdateClonePlugins.Properties.Resources.updatePlugins, MessageBoxButtons.OK, MessageBoxIcon.Error);
 										}
 										if (File.Exists(Path.Combine(pluginPath + @"\de-DE", "StandardPlugin.resources.dll"))) {
@@ -38,6 +41,7 @@ namespace UpdateClonePlugins {
 											try {
 												File.Copy(Path.Combine(pluginPath + @"\de-DE", "StandardPlugin.resources.dll"), newResTargetFile, true);
 											} catch {
+												failed = true;
 												MessageBox.Show(UpdateClonePlugins.Properties.Resources.closeIfresco, UpdateClonePlugins.Properties.Resources.updatePlugins, MessageBoxButtons.OK, MessageBoxIcon.Error);
 											}
 										}
@@ -46,8 +50,12 @@ namespace UpdateClonePlugins {
 							}
 						}
 						// Delete UpdateClonePlugins key
-						Registry.LocalMachine.DeleteSubKey(@"SOFTWARE\GalviVel\ifresco Profiler\UpdateClonePlugins");
-					} catch { }
+						if (!failed) {
+							Registry.LocalMachine.DeleteSubKey(@"SOFTWARE\GalviVel\ifresco Profiler\UpdateClonePlugins");
+						}
+					} catch (Exception ex) {
+						MessageBox.Show(ex.Message, UpdateClonePlugins.Properties.Resources.updatePlugins, MessageBoxButtons.OK, MessageBoxIcon.Error);
+					}
 				} else if (Directory.Exists(pluginPath)) {
 					string[] files = Directory.GetFiles(pluginPath, "*Plugin.dll");
 					if (files.Length > 0) {
@@ -60,7 +68,13 @@ namespace UpdateClonePlugins {
 								// Only files whose assembly simple name is StandardPlugin count as
 								// copies, so a renamed copy of the standard plugin is found while
 								// other plugins matching the pattern are skipped.
-								Assembly ass = Assembly.LoadFile(file);
+								// A native or broken DLL under the pattern is no copy either.
+								Assembly ass;
+								try {
+									ass = Assembly.LoadFile(file);
+								} catch (BadImageFormatException) {
+									continue;
+								}
 								string name = ass.FullName.Substring(0, ass.FullName.IndexOf(',')).Trim();
 								if (name == "StandardPlugin") {
 									using (RegistryKey classesSubKey = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\GalviVel\ifresco Profiler\UpdateClonePlugins")) {

@@ -78,6 +78,7 @@ public class CloneFormTests
 
     [Theory]
     [InlineData("missing", "Scan", "ifrescoProfilerNotExists")]
+    [InlineData("de-DE", "Scan", "ifrescoProfilerNotExists")]
     [InlineData("", "", "pluginNameEmpty")]
     [InlineData("", "//", "pluginNameEmpty")]
     [InlineData("", "Standard", "pluginNameExists")]

@@ -38,7 +38,8 @@ namespace CloneIfrescoPlugin
             string cloneName = ReplaceInvalidChars(txtCloneName.Text);
             txtCloneName.Text = cloneName;
             String pluginsPath = txtIfrescoProfilerPath.Text;
-            if (!Directory.Exists(pluginsPath))
+            // A folder without the standard plug-in has nothing to clone.
+            if (!Directory.Exists(pluginsPath) || !File.Exists(Path.Combine(pluginsPath, "StandardPlugin.dll")))
             {
                 MSG2AlfrescoAddIn.Utils.DisplayError(CloneIfrescoPlugin.Properties.Resources.ifrescoProfilerNotExists, null);
                 txtIfrescoProfilerPath.Focus();

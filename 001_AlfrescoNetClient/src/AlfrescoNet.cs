@@ -239,7 +239,7 @@ namespace AlfrescoNetClient
                 throw new AlfrescoNetClientException(Resource.msgNoConnection);
             }
             string url = EndPoint +
-                         "/service/bulkfsimport/ajax/suggest/spaces.json?query=" + searchFolder +
+                         "/service/bulkfsimport/ajax/suggest/spaces.json?query=" + Uri.EscapeDataString(searchFolder) +
                          "&alf_ticket=" + AuthenticationUtils.Ticket;
             string responseFromServerValue = string.Empty;
 
@@ -641,7 +641,7 @@ namespace AlfrescoNetClient
 
                 var body = new StringBuilder();
                 body.Append(eol);
-                body.Append("{ \"name\" : \""+tagName+"\"}");
+                body.Append("{ \"name\" : "+JsonConvert.ToString(tagName)+"}");
                 body.Append(eol);
 
                 //bodyAsBytes will be our Request BODY
@@ -720,7 +720,7 @@ namespace AlfrescoNetClient
 
                 var body = new StringBuilder();
                 body.Append(eol);
-                body.Append("{ \"sourceDirectory\" : \"" + folderPathStructure + "\"}");
+                body.Append("{ \"sourceDirectory\" : " + JsonConvert.ToString(folderPathStructure) + "}");
                 body.Append(eol);
                 body.Append(eol);
                 body.Append("{ \"targetPath\" : \"" + targetPath + "\"}");
@@ -1247,8 +1247,7 @@ namespace AlfrescoNetClient
             }
             catch (Exception ex)
             {
-                // A failure here shows a message box and returns null instead of throwing.
-                GetExceptionMessage(ex);
+                throw new AlfrescoNetClientException(Resource.msgError, ex);
             }
             return rootCategory;
         }
@@ -1471,6 +1470,8 @@ namespace AlfrescoNetClient
                 {
                     throw new AlfrescoNetClientException(Resource.msgMissingSearchText);
 	            }
+	            // Backslashes and double quotes are escaped so the text stays inside its quoted phrase.
+	            searchText = searchText.Replace("\\", "\\\\").Replace("\"", "\\\"");
 
 	            //If text settle only return objects that match the text
 	            if (searchCriteriaText == "ALL")

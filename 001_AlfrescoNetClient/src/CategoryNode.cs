@@ -64,7 +64,7 @@ namespace AlfrescoNetClient
                 //Line break placed around the request body
                 string postData = "\r\n";
                 //Append the json string data with the name of the new category
-                postData = postData + "{ \"name\" : \"" + newCategoryName + "\"}" + postData;
+                postData = postData + "{ \"name\" : " + Newtonsoft.Json.JsonConvert.ToString(newCategoryName) + "}" + postData;
                 //Convert the request to a byte array
                 byte[] data = System.Text.Encoding.UTF8.GetBytes(postData);
                 //set the content length of the request
@@ -344,8 +344,8 @@ namespace AlfrescoNetClient
             string structurePath = "";
             string marker = "/cm:categoryRoot/cm:generalclassifiable";
             // The path after the general classifiable root and its trailing slash is kept; for
-            // ".../cm:generalclassifiable/cm:A/cm:B" that gives "cm:A/cm:B".
-            string decodedPath = reference.path.Substring(reference.path.IndexOf(marker) + marker.Length + 1);
+            // ".../cm:generalclassifiable/cm:A/cm:B" that gives "cm:A/cm:B". The root itself gives "".
+            string decodedPath = reference.path == marker ? "" : reference.path.Substring(reference.path.IndexOf(marker) + marker.Length + 1);
             string[] splitPath = decodedPath.Split(new Char[] { '/' }, StringSplitOptions.RemoveEmptyEntries);
             if (splitPath.Length > 0)
             {

@@ -695,8 +695,13 @@ namespace AlfrescoNetClient
                     list = JsonConvert.DeserializeObject<List<string>>(ret);
                 }
             }
-            catch {
+            catch (Exception ex) {
 
+                // A failed request leaves no text to fall back on, so its error is passed on.
+                if (ret == "")
+                {
+                    throw new AlfrescoNetClientException(Resource.msgGetTagsForNode, ex);
+                }
                 // If JSON parsing fails, the raw text is read line by line. Lines starting with
                 // '[' or ']' are skipped, and a trailing comma is cut off every line except the
                 // last two. For example, the lines "a," and "b" give the tags "a" and "b".

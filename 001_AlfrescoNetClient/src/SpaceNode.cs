@@ -252,6 +252,8 @@ namespace AlfrescoNetClient
             Microsoft.Win32.RegistryKey regKey = Microsoft.Win32.Registry.ClassesRoot.OpenSubKey(ext);
             if (regKey != null && regKey.GetValue("Content Type") != null)
                 mimeType = regKey.GetValue("Content Type").ToString();
+            if (regKey != null)
+                regKey.Close();
             return mimeType;
         }
         public DocumentNode Upload(string filePath, string Name) 

@@ -64,6 +64,9 @@ namespace StandardPlugin.Tests
                     Assert.Equal("", h.Plugin.GetDocumentTitle(null));
                     h.Plugin.HideUI();
                     Assert.False(h.Plugin.IsUIVisible());
+
+                    // A host may hand over the document before any other call.
+                    new StandardPlugin().DocumentPath = "/tmp/scan0002.pdf";
                 }
             });
         }

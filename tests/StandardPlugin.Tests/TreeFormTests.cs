@@ -3,8 +3,11 @@ using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Security.Cryptography;
+using System.Text;
 using System.Windows.Forms;
 using AlfrescoNetClient;
+using Microsoft.Win32;
 using MSG2AlfrescoAddIn;
 using Xunit;
 using static StandardPlugin.Tests.Host;
@@ -85,6 +88,11 @@ namespace StandardPlugin.Tests
                     }, Loaded);
                     Find<Button>(h.Panel, "btnDestination").PerformClick();
                     h.Raise();
+
+                    // The closed form kept the password protected for this user only.
+                    RegistryKey software = Registry.CurrentUser.OpenSubKey("SOFTWARE");
+                    RegistryKey upload = software.GetSubKeyNames().SelectMany(m => software.OpenSubKey(m).GetSubKeyNames().Select(p => software.OpenSubKey(m + @"\" + p + @"\Standard\Upload"))).First(k => k != null);
+                    Assert.Equal("admin", Encoding.UTF8.GetString(ProtectedData.Unprotect((byte[])upload.GetValue("AlfPass"), null, DataProtectionScope.CurrentUser)));
                 }
             });
         }

@@ -45,6 +45,7 @@ namespace StandardPlugin
         public static void Execute(EventHandler handler, int time,bool waitCursor, System.Windows.Forms.Form parentForm)
         {
             Timer theTimer = new Timer();
+            theTimer.Interval = time;
 
             List<Control> disabled = DisableControls(parentForm);
             if (waitCursor)
@@ -64,20 +65,18 @@ namespace StandardPlugin
                 }
                 finally
                 {
-                    // In finally, so the cursor and controls are restored even when the handler
-                    // throws.
+                    // In finally, so the cursor and controls are restored and the timer is
+                    // disposed even when the handler throws.
                     if(waitCursor){
                         Application.UseWaitCursor = false;
                     }
                     EnableControls(disabled);
+                    theTimer.Dispose();
                 }
               
 
-                theTimer.Dispose();
-
 
             });
-            theTimer.Interval = time;
             theTimer.Start();
         }
     }

@@ -3,6 +3,8 @@ using Microsoft.Win32;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Security.Cryptography;
+using System.Text;
 using System.Threading;
 using System.Windows.Forms;
 using PluginInterface;
@@ -92,7 +94,7 @@ namespace StandardPlugin
 
                     DestinationFolder = alf.SpaceFromPath(txtAutoControl.txtSearch.Text);
                 }
-                catch { }
+                catch { DestinationFolder = null; }
             }
             EnableButtons();
         }
@@ -143,6 +145,11 @@ namespace StandardPlugin
                     }
                     else
                     {
+                        if (alfrescoTree.TV.SelectedNode == null)
+                        {
+                            this.Cursor = Cursors.Default;
+                            return DestinationFolder != null;
+                        }
                         alfrescoTree.RemoveNodeAndChilds(alfrescoTree.TV.SelectedNode);
                         alfrescoTree.TV.SelectedNode.Remove();
                         alfrescoTree.TV.SelectedNode = alfrescoTree.TV.Nodes[0];
@@ -152,8 +159,11 @@ namespace StandardPlugin
                     this.Cursor = Cursors.Default;
                 }
             }
-            catch
+            catch (Exception ex)
             {
+                this.Cursor = Cursors.Default;
+                MSG2AlfrescoAddIn.Utils.DisplayError("", ex);
+                return false;
             }
             EnableButtons();
             return true;
@@ -266,7 +276,7 @@ namespace StandardPlugin
                     key.SetValue("UseCache", chkUseCache.Checked);
                     key.SetValue("AlfServer", alfUrl);
                     key.SetValue("AlfUser", alfUser);
-                    key.SetValue("AlfPass", Crypt(alfPass, "CRYPT_KEY_PLACEHOLDER"));
+                    key.SetValue("AlfPass", ProtectedData.Protect(Encoding.UTF8.GetBytes(alfPass), null, DataProtectionScope.CurrentUser));
                     key.SetValue("PosX", Location.X);
                     key.SetValue("PosY", Location.Y);
                     key.SetValue("Width", Size.Width);

@@ -67,6 +67,14 @@ namespace StandardPlugin
             }
         }
 
+        /// <summary>
+        /// Built from the same three strings as Equals, so equal rules hash alike.
+        /// </summary>
+        public override int GetHashCode()
+        {
+            return (label + "\n" + definition + "\n" + sample).GetHashCode();
+        }
+
         #endregion
 
         /// <summary>

@@ -149,6 +149,7 @@ namespace StandardPlugin
       set
       {
         this.documentPath = value;
+        this.InitUI();
         // dpcount tracks how many paths have been assigned since the last upload. Only the first
         // path sets the title and re-evaluates whether upload is allowed. Upload and
         // GetUploadContext reset the counter to 0.
@@ -675,10 +676,9 @@ namespace StandardPlugin
     {
       add
       {
-        // The first subscriber is wrapped in a new delegate, so removing that same handler later
-        // will not detach it.
+        // The first subscriber is stored as given, so removing that same handler later detaches it.
         if (StringChanged!=null) lock (StringChanged) { this.StringChanged += value;}
-        else this.StringChanged = new EventHandler(value.Invoke);
+        else this.StringChanged = value;
       }
       remove
       {

@@ -223,7 +223,7 @@ namespace StandardPlugin
 						// This only shapes the display; the title always takes the date as
 						// yyyyMMdd.
 						t.CustomFormat = "yyyy MM dd";
-						t.Tag = "DATE";
+						t.Tag = list[i];
 						t.ValueChanged += new EventHandler(t_ValueChanged);
 						panelTitle.Controls.Add(t);
 					}
@@ -240,7 +240,7 @@ namespace StandardPlugin
 						// Setting the value here fires no FillTitle yet, because the handler is
 						// attached afterwards; the call after the loop picks it up.
 						t.Value = DateTime.Now.Year;
-						t.Tag = "YEAR";
+						t.Tag = list[i];
 						t.ValueChanged += new EventHandler(n_ValueChanged);
 						panelTitle.Controls.Add(t);
 					}
@@ -349,7 +349,7 @@ namespace StandardPlugin
 				var = var.Replace("%" + param + "%", value);
 			}
 			//replace the typical version element if needed
-			var = var.Replace("%V.X.X%", "V." + one + "." + two);
+			var = System.Text.RegularExpressions.Regex.Replace(var, "%V\\.X\\.X%", m => "V." + one + "." + two, System.Text.RegularExpressions.RegexOptions.IgnoreCase);
 			//set the result as the title
 			textBoxTitle.Text = var;
 		}
@@ -375,8 +375,11 @@ namespace StandardPlugin
 				foreach(Rule v in list.Ruls)
 					comboBoxVariant.Items.Add(v);
 				// Selecting the first variant raises its change event, which builds the fields and
-				// the title before RulesChanged is raised.
-				comboBoxVariant.SelectedIndex = 0;
+				// the title before RulesChanged is raised; a set without variants only clears the fields.
+				if(list.Ruls.Length > 0)
+					comboBoxVariant.SelectedIndex = 0;
+				else
+					CreateControls();
 				// The variant list can only be opened when there is more than one to pick.
 				comboBoxVariant.Enabled = list.Ruls.Length > 1;
 				if(RulesChanged != null)

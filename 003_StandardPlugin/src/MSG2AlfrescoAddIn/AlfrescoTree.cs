@@ -75,6 +75,7 @@ namespace MSG2AlfrescoAddIn
         string pluginName = "";
         bool isExpanding = true;
         char pathSeparator = '/';
+        ContextMenuStrip contextMenuStrip;
 
         public AlfrescoTree()
         {
@@ -135,7 +136,8 @@ namespace MSG2AlfrescoAddIn
 
         /// <summary>
         /// The cache document is rootTree &gt; root folder element &gt; children, so FirstChild is
-        /// the repository root. Any failure is swallowed and leaves the tree empty.
+        /// the repository root. On any failure the cache file is dropped and the tree is built
+        /// from the server.
         /// </summary>
         private void LoadTreeFromCacheXML(XmlElement rootTree)
         {
@@ -151,7 +153,10 @@ namespace MSG2AlfrescoAddIn
                     tv.Nodes[0].Expand();
             }
             catch
-            { }
+            {
+                File.Delete(cacheDocPath);
+                InitTree(alf);
+            }
 
         }
 
@@ -289,7 +294,7 @@ namespace MSG2AlfrescoAddIn
         /// <summary>
         /// Walks the subtree depth first and checks each folder against the server. Folders that
         /// are gone leave both the cache and the tree, and selection moves to the root. The walk
-        /// changes selNode.Nodes while enumerating it, so removing a child here throws.
+        /// goes over a copy of selNode.Nodes, since removing a child changes the collection.
         /// </summary>
         private void RefreshNodeInXML(TreeNode selNode)
         {
@@ -300,7 +305,7 @@ namespace MSG2AlfrescoAddIn
 
                 if (selNode.Nodes.Count > 0)
                 {
-                    foreach (TreeNode child in selNode.Nodes)
+                    foreach (TreeNode child in new System.Collections.ArrayList(selNode.Nodes))
                     {
                         RefreshNodeInXML(child);
                     }
@@ -378,8 +383,10 @@ namespace MSG2AlfrescoAddIn
                 }
             }
 
-            // The final call selects the last folder and raises Selected for it.
-            SetSelectedChildOfSelectedNode(lastFolder, out exit);
+            // For a single folder the final call selects it and raises Selected for it; a longer
+            // path's loop has already done so.
+            if (folderPath.Length == 1)
+                SetSelectedChildOfSelectedNode(lastFolder, out exit);
 
             return node;
         }
@@ -513,10 +520,12 @@ namespace MSG2AlfrescoAddIn
                                             Thread.Sleep(100);
                                             Application.DoEvents();
                                         }
+                                        // The reload saves to disk, not into this document, so the
+                                        // cache file is read again.
+                                        xd.Load(cacheDocPath);
+                                        listNode = xd.GetElementsByTagName("uuid" + ((AlfNode)tv.SelectedNode.Tag).Uuid);
                                     }
-                                    // Checks the same XmlNodeList again; the reload saves to disk,
-                                    // not into this document, so a name missing before is still
-                                    // missing.
+                                    // Checks the children again, as the cache file now holds them.
                                     trovato = false;
                                     foreach (XmlElement xEl in listNode[0].ChildNodes)
                                     {
@@ -639,7 +648,12 @@ namespace MSG2AlfrescoAddIn
                             LoadTreeFromCacheXML(xd.DocumentElement);
                         }
                         catch
-                        { }
+                        {
+                            // An unreadable cache file is dropped; the tree comes from the server,
+                            // which writes the file anew.
+                            File.Delete(cacheDocPath);
+                            InitTree(alfresco);
+                        }
 
                     }
                     else
@@ -658,7 +672,7 @@ namespace MSG2AlfrescoAddIn
 
         /// <summary>
         /// Builds the tree from the server root and starts loading its children. A failed root
-        /// lookup shows the error and leaves the tree empty.
+        /// lookup shows the error, leaves the tree empty and clears isExpanding.
         /// </summary>
         private void InitTree(AlfrescoNet alfresco)
         {
@@ -672,6 +686,7 @@ namespace MSG2AlfrescoAddIn
             catch (Exception ex)
             {
                 Utils.DisplayError("", ex);
+                this.isExpanding = false;
                 return;
             }
 
@@ -727,9 +742,8 @@ namespace MSG2AlfrescoAddIn
                 return;
             }
 
-            int index = alf.EndPoint.LastIndexOf(":");
-            string prot = alf.EndPoint.Substring(index);
-            string site = alf.EndPoint.Substring(0, alf.EndPoint.Length - prot.Length);
+            // Scheme, host and port of the endpoint, without its path.
+            string site = new Uri(alf.EndPoint).GetLeftPart(UriPartial.Authority);
             string url = site + "/#folder/workspace://SpacesStore/";
 
             // The browser opens only when the selected node is idle and its state image is under
@@ -837,7 +851,15 @@ namespace MSG2AlfrescoAddIn
         void newFolder_Click(object sender, EventArgs e)
         {
             SpaceNode sp = null;
-            sp = GetSelectedNode();           
+            try
+            {
+                sp = alf.SpaceFromUuid(((AlfNode)tv.SelectedNode.Tag).Uuid);
+            }
+            catch (Exception ex)
+            {
+                Utils.DisplayError("", ex);
+                return;
+            }
             if (sp == null)
             {
                 RemoveNodeAndChilds(tv.SelectedNode);
@@ -848,8 +870,8 @@ namespace MSG2AlfrescoAddIn
 
             try
             {
-                // GetSelectedNode is called a second time, so the server is asked twice for the
-                // same space.
+                // GetSelectedNode looks the space up once more, so the server is asked twice for
+                // the same space.
                 using (AddFolder openFolder = new AddFolder(alf, GetSelectedNode(), null))
                 {
                     if (openFolder.ShowDialog() == DialogResult.OK)
@@ -874,15 +896,13 @@ namespace MSG2AlfrescoAddIn
 
                             TreeNode node = this.tv.SelectedNode;
 
+                            // SetSelectedChildOfSelectedNode has already raised Selected for it.
                             if (selectedHandler != null)
                             {
                                 try
                                 {
                                     if (node != null)
                                     {
-                                        SpaceNode nd = alf.SpaceFromUuid(((AlfNode)node.Tag).Uuid);
-                                        selectedHandler(new SelectedParams(nd));
-
                                         if (enableUploadHandler != null)
                                             enableUploadHandler(new EnableUploadParams(this.tv.SelectedNode != null));
                                     }
@@ -1031,9 +1051,7 @@ namespace MSG2AlfrescoAddIn
                     // Pads the load to at least 300 ms so the animated wait image can show before
                     // the children replace it; a 120 ms fetch sleeps 180 ms more.
                     TimeSpan ts = DateTime.Now - before;
-                    // TimeSpan.Milliseconds is only the millisecond part, 0 to 999, so a fetch of
-                    // 1.1 s reads as 100 and still sleeps 200 ms.
-                    elapsed = ts.Milliseconds;
+                    elapsed = (int)ts.TotalMilliseconds;
                     if (elapsed < 300)
                         Thread.Sleep(300 - elapsed);
                     sn.StopTimer();
@@ -1043,12 +1061,26 @@ namespace MSG2AlfrescoAddIn
                     this.Invoke(new LoadNodesDelegate(LoadNodes), sn.Node, sn.Subitems);
                     sn.Dispose();
                 }
+                else
+                {
+                    // The lookup returns null when it fails, too; the node is left as after a
+                    // failed fetch.
+                    sn.StopTimer();
+                    sn.Dispose();
+                    ((AlfNode)sn.Node.Tag).Status = NodeStatus.unloaded;
+                }
                 // This is the release signal for every wait loop on isExpanding; it is reached
                 // even when the space lookup returns null.
                 this.isExpanding = false;
             }
             catch
             {
+                // A failed fetch stops the animation and leaves the node unloaded, so the next
+                // click fetches it again.
+                SubitemsNeeded sn = (SubitemsNeeded)o;
+                sn.StopTimer();
+                sn.Dispose();
+                ((AlfNode)sn.Node.Tag).Status = NodeStatus.unloaded;
                 this.isExpanding = false;
             }
         }
@@ -1222,7 +1254,7 @@ namespace MSG2AlfrescoAddIn
 
         /// <summary>
         /// Every mouse release moves selection to the node under the pointer, or clears it on empty
-        /// space. A new context menu is built for each right click.
+        /// space. A new context menu is built for each right click, and the previous one disposed.
         /// </summary>
         private void tv_MouseUp(object sender, MouseEventArgs e)
         {
@@ -1230,7 +1262,9 @@ namespace MSG2AlfrescoAddIn
             
             if (e.Button == MouseButtons.Right && this.tv.SelectedNode != null)
             {
-                ContextMenuStrip contextMenuStrip = new ContextMenuStrip();     
+                if (contextMenuStrip != null)
+                    contextMenuStrip.Dispose();
+                contextMenuStrip = new ContextMenuStrip();     
 
                 // The shortcut texts are labels only; no key handling is in this control.
                 ToolStripMenuItem refreshItem = new ToolStripMenuItem(Resources.refresh + " ( F2 )");

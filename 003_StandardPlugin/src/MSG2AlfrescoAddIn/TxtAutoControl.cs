@@ -385,6 +385,7 @@ namespace MSG2AlfrescoAddIn
                             }
                         }
                     }
+                    regularFont.Dispose();
                 }
             }
             catch
@@ -405,6 +406,8 @@ namespace MSG2AlfrescoAddIn
         // On Search 
         private void searchTimer_Tick(object sender, EventArgs e)
         {
+            // One search per pause in typing; the next key-up starts the timer again.
+            searchTimer.Stop();
             try
             {
                 UpdateListBox();
@@ -417,7 +420,7 @@ namespace MSG2AlfrescoAddIn
         /// <summary>
         /// Only words longer than 2 characters are sent to the server, but a folder is kept only if
         /// it contains every word, short ones included, ignoring case. Duplicates across words are
-        /// dropped. On error the box is cleared and resultValues keeps its previous contents.
+        /// dropped. On error the box is cleared and resultValues emptied.
         /// </summary>
         private void GetSearchResults()
         {
@@ -467,6 +470,7 @@ namespace MSG2AlfrescoAddIn
             {
                 Utils.DisplayError("", ex);
                 txtSearch.Text = "";
+                resultValues = list;
                 return;
             }
 
@@ -555,16 +559,18 @@ namespace MSG2AlfrescoAddIn
         private void ResizeListBox(object sender, DrawItemEventArgs e)
         {
             float maxWidth = 0;
+            Font regularFont = new Font(e.Font, FontStyle.Regular);
             for (int iIndex = 0; iIndex < listBoxResults.Items.Count; iIndex++)
             {
                 SizeF size = e.Graphics.MeasureString(listBoxResults.Items[iIndex].ToString(),
-                    new Font(e.Font, FontStyle.Regular), layoutSize, newStringFormat);
+                    regularFont, layoutSize, newStringFormat);
 
                 if (size.Width > maxWidth)
                 {
                     maxWidth = size.Width;
                 }
             }
+            regularFont.Dispose();
         }
 
 

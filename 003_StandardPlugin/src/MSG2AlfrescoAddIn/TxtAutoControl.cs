@@ -509,6 +509,8 @@ namespace MSG2AlfrescoAddIn
         public void HideListBox()
         {
             listBoxResults.Visible = false;
+            // The mouse is polled only while the list is open.
+            this.t.Stop();
             // Shrinks back to the text box height plus 7 pixels so the hidden list no longer
             // covers other controls.
             this.Size = new Size(this.Width, this.txtSearch.Height + 7);

@@ -851,15 +851,7 @@ namespace MSG2AlfrescoAddIn
         void newFolder_Click(object sender, EventArgs e)
         {
             SpaceNode sp = null;
-            try
-            {
-                sp = alf.SpaceFromUuid(((AlfNode)tv.SelectedNode.Tag).Uuid);
-            }
-            catch (Exception ex)
-            {
-                Utils.DisplayError("", ex);
-                return;
-            }
+            sp = GetSelectedNode();           
             if (sp == null)
             {
                 RemoveNodeAndChilds(tv.SelectedNode);
@@ -870,8 +862,8 @@ namespace MSG2AlfrescoAddIn
 
             try
             {
-                // GetSelectedNode looks the space up once more, so the server is asked twice for
-                // the same space.
+                // GetSelectedNode is called a second time, so the server is asked twice for the
+                // same space.
                 using (AddFolder openFolder = new AddFolder(alf, GetSelectedNode(), null))
                 {
                     if (openFolder.ShowDialog() == DialogResult.OK)
@@ -896,13 +888,15 @@ namespace MSG2AlfrescoAddIn
 
                             TreeNode node = this.tv.SelectedNode;
 
-                            // SetSelectedChildOfSelectedNode has already raised Selected for it.
                             if (selectedHandler != null)
                             {
                                 try
                                 {
                                     if (node != null)
                                     {
+                                        SpaceNode nd = alf.SpaceFromUuid(((AlfNode)node.Tag).Uuid);
+                                        selectedHandler(new SelectedParams(nd));
+
                                         if (enableUploadHandler != null)
                                             enableUploadHandler(new EnableUploadParams(this.tv.SelectedNode != null));
                                     }

@@ -142,9 +142,9 @@ namespace AlfrescoNetClient
                 sb.Append("Content-Disposition: form-data; name=\"" + item.Key + "\"");
                 sb.Append(newLine + newLine);
 
-                // Field values are HTML-encoded before they are written into the body. For
-                // example, a description of "a&b" is sent as "a&amp;b".
-                sb.Append(HttpUtility.HtmlEncode(item.Value));
+                // Field values are written into the body as they are. For example, a description
+                // of "a&b" is sent as "a&b".
+                sb.Append(item.Value);
                 sb.Append(newLine);
             }
 
@@ -166,9 +166,9 @@ namespace AlfrescoNetClient
             // Include the file data and the trailer, remembering they are byte arrays
             {
 
-                // The header text is turned into bytes with ASCII encoding. Any character outside
-                // ASCII in the file name or a field value becomes '?' in the request.
-                byte[] buffer = Encoding.ASCII.GetBytes(sb.ToString());
+                // The header text is turned into bytes with UTF-8 encoding, so a file name or field
+                // value keeps its characters outside ASCII.
+                byte[] buffer = Encoding.UTF8.GetBytes(sb.ToString());
                 byte[] fileData = File.ReadAllBytes(filePath);
                 byte[] finalData = Encoding.ASCII.GetBytes(trailer);
 

@@ -210,9 +210,9 @@ namespace AlfrescoNetClient
                 Query query = new Query();
                 query.language = "lucene"; 
                 query.statement = "PATH:\"" + this.reference.path + "/*\"";
-                // The name is ISO9075-encoded and quoted so that spaces and special characters do
-                // not break the Lucene statement.
-                query.statement += " AND @cm\\:name:\"" + ISO9075.encode(fileName) + "\"";
+                // The name is quoted so that spaces do not break the Lucene statement; it is compared
+                // with the cm:name property as it is, so it is not ISO9075-encoded.
+                query.statement += " AND @cm\\:name:\"" + fileName + "\"";
                 // Execute the query, don't retrieve the actual nodes
                 QueryResult queryResult = repoService.query(SpacesStore, query, false);
 
@@ -321,7 +321,7 @@ namespace AlfrescoNetClient
                 destination1.uuid = destination.uuid;
                 destination1.store = SpacesStore;
 
-                FileStream stream = new System.IO.FileStream(filePath, FileMode.Open);
+                FileStream stream = new System.IO.FileStream(filePath, FileMode.Open, FileAccess.Read);
                 // The length is cast to int, so a file is read into one array and must fit in it;
                 // a single Read call fills the buffer.
                 int length = (int)stream.Length;
@@ -843,7 +843,11 @@ namespace AlfrescoNetClient
             {
                 Node[] nodes = repoService.get(predicate);
                 if (nodes.Length > 0)                
-                    throw new AlfrescoNetClientException(Resource.msgSpaceNameExist);
+                    throw new AlfrescoNetClientException(String.Format(Resource.msgSpaceNameExist, subspaceName));
+            }
+            catch (AlfrescoNetClientException)
+            {
+                throw;
             }
             catch
             {
@@ -944,7 +948,11 @@ namespace AlfrescoNetClient
                 predicate.Items = new Reference[] { reference };
                 Node[] nodes = repoService.get(predicate);
                 if (nodes.Length > 0)
-                    throw new AlfrescoNetClientException(Resource.msgNameSpaceExist);
+                    throw new AlfrescoNetClientException(String.Format(Resource.msgNameSpaceExist, newName, s));
+            }
+            catch (AlfrescoNetClientException)
+            {
+                throw;
             }
             catch 
             {

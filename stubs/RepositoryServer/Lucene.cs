@@ -1,6 +1,6 @@
 // Stand-in for the document repository server: the Lucene subset the library sends.
 // PATH:"/a:b/c:d" (exact), "/*" children, "//" any depth (also leading), ".../member" (nodes filed under a category);
-// TEXT:"x" (text content), ALL:"x" (any property), @cm\:name:"x" (one property, ISO 9075 decoded);
+// TEXT:"x" (text content), ALL:"x" (any property), @cm\:name:"x" (one property);
 // "*" wildcards, AND, OR and parentheses.
 using System;
 using System.Collections.Generic;
@@ -75,8 +75,8 @@ namespace RepositoryServer
             if (field == "TEXT") return n => n.Content != null && TextMatch(Encoding.UTF8.GetString(n.Content), text);
             if (field == "ALL") return n => n.Properties.Any(p => (p.values ?? new[] { p.value }).Any(v => v != null && TextMatch(v, text)));
             if (!field.StartsWith("@")) throw new NotSupportedException("Query field not supported: " + field);
-            string name = Q(field.Substring(1).Replace("\\:", ":")), decoded = XmlConvert.DecodeName(text);
-            return n => n.Prop(name) != null && (n.Prop(name).values ?? new[] { n.Prop(name).value }).Any(v => v != null && TextMatch(v, decoded));
+            string name = Q(field.Substring(1).Replace("\\:", ":"));
+            return n => n.Prop(name) != null && (n.Prop(name).values ?? new[] { n.Prop(name).value }).Any(v => v != null && TextMatch(v, text));
         }
 
         /// <summary>With wildcards the whole value matches the pattern; without, the value holds the words of the phrase.</summary>

@@ -67,7 +67,7 @@ namespace RepositoryServer
         /// <summary>Hook for additions (versions): an upload with updatenoderef stored new content.</summary>
         partial void OnNewVersion(RepoNode node, bool major, string description);
 
-        /// <summary>The text fields (HTML-decoded) and the bytes of the filedata part of a multipart/form-data body.</summary>
+        /// <summary>The text fields and the bytes of the filedata part of a multipart/form-data body.</summary>
         static Dictionary<string, string> ParseMultipart(Call call, out byte[] file)
         {
             Encoding latin1 = Encoding.GetEncoding(28591);
@@ -83,7 +83,7 @@ namespace RepositoryServer
                 if (data.EndsWith("\r\n")) data = data.Substring(0, data.Length - 2);
                 string name = Regex.Match(headers, "name=\"([^\"]*)\"").Groups[1].Value;
                 if (name == "filedata") file = latin1.GetBytes(data);
-                else fields[name] = HttpUtility.HtmlDecode(Encoding.UTF8.GetString(latin1.GetBytes(data)).TrimEnd('\r', '\n'));
+                else fields[name] = Encoding.UTF8.GetString(latin1.GetBytes(data)).TrimEnd('\r', '\n');
             }
             return fields;
         }

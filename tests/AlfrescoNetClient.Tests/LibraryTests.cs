@@ -81,7 +81,7 @@ namespace AlfrescoNetClient.Tests
             {
                 SpaceNode space = r.Space("Projects");
                 Assert.Equal("Projects title", space.GetProperty("title"));
-                Assert.Equal("Ordner '{0}' angelegt", Assert.Throws<AlfrescoNetClientException>(() => r.Space("Projects")).Message);
+                Assert.Equal("The foldername 'Projects' already exist", Assert.Throws<AlfrescoNetClientException>(() => r.Space("Projects")).Message);
 
                 space.RenameSpace("Plans");
                 SpaceNode plans = r.Net.SpaceFromPath("Plans");
@@ -89,7 +89,7 @@ namespace AlfrescoNetClient.Tests
                 Assert.Equal("/app:company_home/cm:Plans", plans.reference.path);
                 Assert.Null(r.Net.SpaceFromPath("Projects"));
                 r.Space("Other");
-                Assert.Throws<AlfrescoNetClientException>(() => plans.RenameSpace("Other"));
+                Assert.Equal("The name 'Other' already exist in path '/app:company_home'", Assert.Throws<AlfrescoNetClientException>(() => plans.RenameSpace("Other")).Message);
 
                 plans.SetMetadata(new[] { new MetaData("description", 3.5, Constants.NAMESPACE_CONTENT_MODEL) });
                 plans.AddAspect(Constants.ASPECT_VERSIONABLE);
@@ -115,6 +115,9 @@ namespace AlfrescoNetClient.Tests
                 Assert.Equal("/app:company_home/cm:In/cm:scan.txt", byService.reference.path);
                 DocumentNode atRoot = r.Net.GetSpaceRoot().Upload(r.File("top.txt", "top"), "top");
                 Assert.Equal("/app:company_home/cm:top.txt", atRoot.reference.path);
+                // A file another program holds open for reading is uploaded too.
+                using (new FileStream(r.File("held.txt", "held"), FileMode.Open, FileAccess.Read, FileShare.Read))
+                    Assert.Equal("held.txt", r.Net.GetSpaceRoot().Upload(r.Dir + "held.txt", "held").GetProperty(Constants.PROP_NAME));
 
                 DocumentNode byRest = space.RESTUpload(r.File("rest file.txt", "two"), "text/plain", "en-us");
                 Assert.Equal("rest file.txt", byRest.ToString());

@@ -46,6 +46,8 @@ namespace AlfrescoNetClient.Tests
                 Assert.Equal(new[] { "2.1", "1.1", "1.0" }, doc.GetVersionHistory().Select(v => v.Version));
                 doc.NewVersion(r.File("v.txt", "five"), "", "false", "en-us", "text/plain");
                 Assert.Equal("2.2", doc.GetVersionHistory()[0].Version);
+                doc.NewVersion(r.File("v.txt", "six"), "Preis & Größe", "false", "en-us", "text/plain");
+                Assert.Equal("Preis & Größe", doc.GetVersionHistory()[0].VersionNotes);
             }
         }
 

@@ -436,9 +436,9 @@ namespace AlfrescoNetClient
                     body += "--" + boundary + s;
                     body += "Content-Disposition: form-data; name=\"" + item.Key + "\"";
                     body += s + s;
-                    // Field values are HTML-encoded, so characters such as '&' or '<' reach the
-                    // server as entities.
-                    body += HttpUtility.HtmlEncode(item.Value);
+                    // Field values are written as they are, so characters such as '&' or '<' reach
+                    // the server unchanged.
+                    body += item.Value;
                     body += s;
                 }
                 // The extra CRLF before this boundary ends the last text field; the file part
@@ -575,7 +575,7 @@ namespace AlfrescoNetClient
                     body += "--" + boundary + s;
                     body += "Content-Disposition: form-data; name=\"" + item.Key + "\"";
                     body += s + s;
-                    body += HttpUtility.HtmlEncode(item.Value);
+                    body += item.Value;
                     body += s;
                 }
                 body += s + "--" + boundary + s;

@@ -136,8 +136,8 @@ namespace MSG2AlfrescoAddIn
 
         /// <summary>
         /// The cache document is rootTree &gt; root folder element &gt; children, so FirstChild is
-        /// the repository root. On any failure the cache file is dropped and the tree is built
-        /// from the server.
+        /// the repository root. A failure goes to the caller, which drops the cache file and
+        /// builds the tree from the server.
         /// </summary>
         private void LoadTreeFromCacheXML(XmlElement rootTree)
         {
@@ -154,8 +154,7 @@ namespace MSG2AlfrescoAddIn
             }
             catch
             {
-                File.Delete(cacheDocPath);
-                InitTree(alf);
+                throw;
             }
 
         }
@@ -649,8 +648,8 @@ namespace MSG2AlfrescoAddIn
                         }
                         catch
                         {
-                            // An unreadable cache file is dropped; the tree comes from the server,
-                            // which writes the file anew.
+                            // An unreadable or malformed cache file is dropped; the tree comes from
+                            // the server, which writes the file anew.
                             File.Delete(cacheDocPath);
                             InitTree(alfresco);
                         }

@@ -28,9 +28,9 @@ public class UpdateClonePluginsTests
     [Fact]
     public void RegisterRecordsClonesAndUpdateCopiesTheStandardPluginOverThem()
     {
-        // Part 003's real build; the test project references it so that it is built first.
+        // StandardPlugin's real build; the test project references it so that it is built first.
         string build = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory,
-            "../../../../../003_StandardPlugin/src/bin/Debug/net48"));
+            "../../../../../StandardPlugin/src/bin/Debug/net48"));
         string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(Path.Combine(dir, "de-DE"));
         File.Copy(Path.Combine(build, "StandardPlugin.dll"), Path.Combine(dir, "StandardPlugin.dll"));

@@ -1,4 +1,4 @@
-// Example for part 001: connect, create a space, upload a file, find it by path, read its metadata, list the space.
+// Example for the client library: connect, create a space, upload a file, find it by path, read its metadata, list the space.
 // Example.exe <endpoint, e.g. http://localhost:8080/alfresco> <user> <password> [file]
 using System;
 using System.IO;

@@ -34,13 +34,12 @@ namespace AlfrescoNetClient
         {
             // The cast throws InvalidCastException if obj is not an AlfrescoNode, and a null obj
             // throws as well.
-            string tmpb = ((AlfrescoNode)obj).ToString().ToLower();
-            string tmpa = this.ToString().ToLower();
+            string otherName = ((AlfrescoNode)obj).ToString().ToLower();
+            string thisName = this.ToString().ToLower();
 
             // The order is case-insensitive by lowercasing both names, then comparing them with
             // the current culture.
-            int ret = string.Compare(tmpa, tmpb);
-            return ret;
+            return string.Compare(thisName, otherName);
         }
         #endregion
     }

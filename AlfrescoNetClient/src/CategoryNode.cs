@@ -100,7 +100,7 @@ namespace AlfrescoNetClient
                 // null rather than throwing.
                 if (index1 >= 0)
                 {
-                    // Skips the ten characters of "Node Ref:" plus the one that follows it, so the
+                    // Skips the nine characters of "Node Ref:" plus the one that follows it, so the
                     // value starts right after that separator.
                     string uuid = reply.Substring(index1 + 10);
                     // The ref ends at the next double quote; with no quote, nothing is parsed and

@@ -82,9 +82,7 @@ namespace AlfrescoNetClient
                 // Dictionary", so this test drops that folder from the listing.
                 if (sn.GetFolderPath() != "Data Dictionary")
                 {
-                    // The cast only works because every entry was created as a SortNode in this
-                    // method.
-                    listSpaces.Add((SpaceNode)sn);
+                    listSpaces.Add(sn);
                 }
             }
             return listSpaces.ToArray();

@@ -426,30 +426,30 @@ namespace AlfrescoNetClient
                 // replaced instead of rejected.
                 reqParams["overwrite"] = @"true";
                 //server info, technical string at the beginning of the body
-                string s = "\r\n";
+                string newLine = "\r\n";
                 string body = "";
                 foreach (KeyValuePair<string, string> item in reqParams)
                 {
                     //every element is separated with a boundary at the beginning
-                    body += "--" + boundary + s;
+                    body += "--" + boundary + newLine;
                     body += "Content-Disposition: form-data; name=\"" + item.Key + "\"";
-                    body += s + s;
+                    body += newLine + newLine;
                     // Field values are written as they are, so characters such as '&' or '<' reach
                     // the server unchanged.
                     body += item.Value;
-                    body += s;
+                    body += newLine;
                 }
                 // The extra CRLF before this boundary ends the last text field; the file part
                 // follows it.
-                body += s + "--" + boundary + s;
+                body += newLine + "--" + boundary + newLine;
                 //file name parameter
                 body += "Content-Disposition: form-data; name=\"filedata\"; filename=\"" + filename + "\"";
-                body += s;
+                body += newLine;
                 //file mime type
                 body += "Content-Type: application/octet-stream";
-                body += s + s;
+                body += newLine + newLine;
                 //ending boundary, technical string at the end of the body
-                string tail = s + "--" + boundary + "--" + s;
+                string tail = newLine + "--" + boundary + "--" + newLine;
                 //convert all body to bytes
                 byte[] bytes1 = Encoding.UTF8.GetBytes(body);
                 //convert to bytes the content of the file
@@ -459,17 +459,17 @@ namespace AlfrescoNetClient
                 httpWReq.ContentLength = bytes1.Length + bytes2.Length + bytes3.Length;
                 //create the whole body array, which must be send to alfresco
                 byte[] bytes = new byte[httpWReq.ContentLength];
-                int readBytes = 0;
-                Array.Copy(bytes1, 0, bytes, readBytes, bytes1.Length);
-                readBytes += bytes1.Length;
-                Array.Copy(bytes2, 0, bytes, readBytes, bytes2.Length);
-                readBytes += bytes2.Length;
-                Array.Copy(bytes3, 0, bytes, readBytes, bytes3.Length);
+                int position = 0;
+                Array.Copy(bytes1, 0, bytes, position, bytes1.Length);
+                position += bytes1.Length;
+                Array.Copy(bytes2, 0, bytes, position, bytes2.Length);
+                position += bytes2.Length;
+                Array.Copy(bytes3, 0, bytes, position, bytes3.Length);
                 //configure the http stream and send the body
-                Stream TheResponse = httpWReq.GetRequestStream();
-                TheResponse.Write(bytes, 0, bytes.Length);
-                TheResponse.Flush();
-                TheResponse.Close();
+                Stream requestStream = httpWReq.GetRequestStream();
+                requestStream.Write(bytes, 0, bytes.Length);
+                requestStream.Flush();
+                requestStream.Close();
                 //read the reply from the server and store it in text string
                 Stream stream = httpWReq.GetResponse().GetResponseStream();
                 StreamReader reader = new StreamReader(stream);
@@ -565,26 +565,26 @@ namespace AlfrescoNetClient
                 // others.
                 reqParams["thumbnails"] = thumbnailsParam;
                 //server info, technical string at the beginning of the body
-                string s = "\r\n";
+                string newLine = "\r\n";
                 string body = "";
                 foreach (KeyValuePair<string, string> item in reqParams)
                 {
                     //every element is separated with a boundary at the beginning
-                    body += "--" + boundary + s;
+                    body += "--" + boundary + newLine;
                     body += "Content-Disposition: form-data; name=\"" + item.Key + "\"";
-                    body += s + s;
+                    body += newLine + newLine;
                     body += item.Value;
-                    body += s;
+                    body += newLine;
                 }
-                body += s + "--" + boundary + s;
+                body += newLine + "--" + boundary + newLine;
                 //file name parameter
                 body += "Content-Disposition: form-data; name=\"filedata\"; filename=\"" + filename + "\"";
-                body += s;
+                body += newLine;
                 //file mime type
                 body += "Content-Type: application/octet-stream";
-                body += s + s;
+                body += newLine + newLine;
                 //ending boundary, technical string at the end of the body
-                string tail = s + "--" + boundary + "--" + s;
+                string tail = newLine + "--" + boundary + "--" + newLine;
                 //convert all body to bytes
                 byte[] bytes1 = Encoding.UTF8.GetBytes(body);
                 //convert to bytes the content of the file
@@ -594,17 +594,17 @@ namespace AlfrescoNetClient
                 httpWReq.ContentLength = bytes1.Length + bytes2.Length + bytes3.Length;
                 //create the whole body array, which must be send to alfresco
                 byte[] bytes = new byte[httpWReq.ContentLength];
-                int readBytes = 0;
-                Array.Copy(bytes1, 0, bytes, readBytes, bytes1.Length);
-                readBytes += bytes1.Length;
-                Array.Copy(bytes2, 0, bytes, readBytes, bytes2.Length);
-                readBytes += bytes2.Length;
-                Array.Copy(bytes3, 0, bytes, readBytes, bytes3.Length);
+                int position = 0;
+                Array.Copy(bytes1, 0, bytes, position, bytes1.Length);
+                position += bytes1.Length;
+                Array.Copy(bytes2, 0, bytes, position, bytes2.Length);
+                position += bytes2.Length;
+                Array.Copy(bytes3, 0, bytes, position, bytes3.Length);
                 //configure the http stream and send the body
-                Stream TheResponse = httpWReq.GetRequestStream();
-                TheResponse.Write(bytes, 0, bytes.Length);
-                TheResponse.Flush();
-                TheResponse.Close();
+                Stream requestStream = httpWReq.GetRequestStream();
+                requestStream.Write(bytes, 0, bytes.Length);
+                requestStream.Flush();
+                requestStream.Close();
                 //read the reply from the server and store it in text string
                 Stream stream = httpWReq.GetResponse().GetResponseStream();
                 StreamReader reader = new StreamReader(stream);

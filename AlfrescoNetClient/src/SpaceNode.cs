@@ -744,18 +744,18 @@ namespace AlfrescoNetClient
                 SpacesStore.scheme = "workspace";
                 SpacesStore.address = "SpacesStore";
                 RepositoryService repoService = WebServiceFactory.getRepositoryService();
-                ParentReference parent = new ParentReference();
-                parent.store = SpacesStore;
-                parent.path = this.reference.path;
-                parent.uuid = this.reference.uuid;
+                ParentReference reference = new ParentReference();
+                reference.store = SpacesStore;
+                reference.path = this.reference.path;
+                reference.uuid = this.reference.uuid;
                 Predicate predicate = new Predicate();
-                predicate.Items = new Reference[] { parent };
+                predicate.Items = new Reference[] { reference };
                 CMLAddAspect addAspect = new CMLAddAspect();
                 addAspect.aspect = aspect;
                 addAspect.where = predicate;
                 CML cml = new CML();
                 cml.addAspect = new CMLAddAspect[] { addAspect };
-                UpdateResult[] result = repoService.update(cml);
+                repoService.update(cml);
             }
             catch (Exception ex)
             {
@@ -912,12 +912,12 @@ namespace AlfrescoNetClient
                 SpacesStore.scheme = "workspace";
                 SpacesStore.address = "SpacesStore";
                 RepositoryService repoService = WebServiceFactory.getRepositoryService();
-                ParentReference parent = new ParentReference();
-                parent.store = SpacesStore;
-                parent.path = this.reference.path;
-                parent.uuid = this.reference.uuid;
+                ParentReference reference = new ParentReference();
+                reference.store = SpacesStore;
+                reference.path = this.reference.path;
+                reference.uuid = this.reference.uuid;
                 Predicate predicate = new Predicate();                
-                predicate.Items = new Reference[] { parent };
+                predicate.Items = new Reference[] { reference };
                 CMLDelete delete = new CMLDelete();
                 delete.where = predicate;
                 CML cml = new CML();

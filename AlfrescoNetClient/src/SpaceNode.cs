@@ -671,12 +671,12 @@ namespace AlfrescoNetClient
                 reference.store = SpacesStore;
                 reference.uuid = this.reference.uuid;
                 reference.path = this.reference.path;
-                SpaceNode comp = parent.GetSpaceRoot(); 
+                SpaceNode spaceRoot = parent.GetSpaceRoot(); 
                 // The root is found by comparing paths; for the root itself the root node is
                 // returned rather than a parent.
-                if (this.reference.path == comp.reference.path)
+                if (this.reference.path == spaceRoot.reference.path)
                 {
-                    node = comp;
+                    node = spaceRoot;
                 }
                 else
                 {
@@ -772,8 +772,8 @@ namespace AlfrescoNetClient
                     {
                         // Category values are node references; the part after the last '/' is the
                         // uuid compared with the category's uuid.
-                        string s1 = s.Substring(s.LastIndexOf('/') + 1);
-                        if (category.reference.uuid == s1)
+                        string uid = s.Substring(s.LastIndexOf('/') + 1);
+                        if (category.reference.uuid == uid)
                         {
                             return true;
                         }
@@ -790,21 +790,21 @@ namespace AlfrescoNetClient
             SpaceNode node = this;
             if (node != null)
             {
-                string path1 = "/app:company_home";
+                string rootPath = "/app:company_home";
                 string path = "";
-                if (this.reference.path != path1)
-                    path = this.reference.path.Substring(this.reference.path.IndexOf(path1) + path1.Length + 1);
-                string[] ss = path.Split(new char[] { '/' }, StringSplitOptions.RemoveEmptyEntries);
-                if (ss.Length > 0)
+                if (this.reference.path != rootPath)
+                    path = this.reference.path.Substring(this.reference.path.IndexOf(rootPath) + rootPath.Length + 1);
+                string[] splitPath = path.Split(new char[] { '/' }, StringSplitOptions.RemoveEmptyEntries);
+                if (splitPath.Length > 0)
                 {
-                    foreach (string s in ss)
+                    foreach (string part in splitPath)
                     {
                         // Substring(3) drops a three-character prefix: "cm:Reports" becomes
                         // "Reports", and "app:dictionary" becomes ":dictionary", which is mapped
                         // below.
-                        string s1 = ISO9075.decode(s.Substring(3));
+                        string decoded = ISO9075.decode(part.Substring(3));
                         // Nested spaces give a slash-joined path such as "Reports/2020".
-                        folder = folder + s1 + "/";
+                        folder = folder + decoded + "/";
                     }
                 }
             }
@@ -940,15 +940,15 @@ namespace AlfrescoNetClient
             try
             {
                 // The new path is built from this space's parent path plus the encoded new name.
-                string s = this.reference.path.Substring(0, this.reference.path.LastIndexOf('/'));
+                string parentPath = this.reference.path.Substring(0, this.reference.path.LastIndexOf('/'));
                 Reference reference = new Reference();
                 reference.store = SpacesStore;
-                reference.path = s + "/cm:" + ISO9075.encode(newName);
+                reference.path = parentPath + "/cm:" + ISO9075.encode(newName);
                 Predicate predicate = new Predicate();
                 predicate.Items = new Reference[] { reference };
                 Node[] nodes = repoService.get(predicate);
                 if (nodes.Length > 0)
-                    throw new AlfrescoNetClientException(String.Format(Resource.msgNameSpaceExist, newName, s));
+                    throw new AlfrescoNetClientException(String.Format(Resource.msgNameSpaceExist, newName, parentPath));
             }
             catch (AlfrescoNetClientException)
             {

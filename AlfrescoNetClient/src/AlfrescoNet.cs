@@ -589,12 +589,9 @@ namespace AlfrescoNetClient
         private string Encode(string s)
         {
             string outstr = "";
-            char c;
 
-            foreach (char t in s)
+            foreach (char c in s)
             {
-                c = t;
-
                 // Every UTF-16 unit above 127 becomes a single '_', so "é" gives "_" and the
                 // output length always equals the input length.
                 if (c > 127)

@@ -772,7 +772,6 @@ namespace AlfrescoNetClient
                     // assigned category except the one given is kept.
                     if (base.properties[i].name.Contains("categories"))
                     {
-                        string[] uids = base.properties[i].values;
                         foreach (string s in base.properties[i].values)
                         {
                             string uid = s.Substring(s.LastIndexOf('/') + 1);

@@ -693,7 +693,7 @@ namespace MSG2AlfrescoAddIn
             {
                 TreeNode node = new TreeNode(sn.ToString());
                 AlfNode n = new AlfNode();
-                n.Uuid = (sn as Alfresco.WebServices.Node).reference.uuid;
+                n.Uuid = sn.reference.uuid;
                 n.Status = NodeStatus.unloaded;
                 node.Tag = n;
                 node.StateImageIndex = 0;
@@ -794,7 +794,7 @@ namespace MSG2AlfrescoAddIn
                 {
                     SpaceNode repositoryNode = alf.GetSpaceRoot();
                     // The repository root gets no path, so the repository page opens at the top.
-                    if (((AlfNode)tv.SelectedNode.Tag).Uuid != (repositoryNode as Alfresco.WebServices.Node).reference.uuid)
+                    if (((AlfNode)tv.SelectedNode.Tag).Uuid != repositoryNode.reference.uuid)
                     {
                         // Turns the tree path into a repository path without the root name, e.g.
                         // "Root\A\B" gives "A/B". Replace drops the root text wherever it appears
@@ -1002,7 +1002,7 @@ namespace MSG2AlfrescoAddIn
                 {
                     TreeNode child = new TreeNode(nd.ToString());
                     AlfNode n = new AlfNode();
-                    n.Uuid = (nd as Alfresco.WebServices.Node).reference.uuid;
+                    n.Uuid = nd.reference.uuid;
                     n.Status = NodeStatus.unloaded;
                     child.Tag = n;
                     child.StateImageIndex = 0;

@@ -83,13 +83,13 @@ namespace MSG2AlfrescoAddIn
                 if (((AlfNode)node.Tag).Status == AlfrescoTree.NodeStatus.unloaded) return;
                 // The frame counter cycles 0 to 7: after 7 it wraps to 0. So the state image index
                 // runs 3 to 10, and those eight images are expected in the state image list.
-                int nroutine = (int)((AlfrescoNode)(SpaceNode)node.Tag).Tag;
+                int nroutine = (int)((SpaceNode)node.Tag).Tag;
                 nroutine++;
                 if (nroutine >= 8)
                 {
                     nroutine = 0;
                 }
-                ((AlfrescoNode)(SpaceNode)(node.Tag)).Tag = nroutine;
+                ((SpaceNode)node.Tag).Tag = nroutine;
 
                 node.StateImageIndex = 3 + nroutine;
             }

@@ -1182,18 +1182,18 @@ namespace MSG2AlfrescoAddIn
                                             child.Tag = n;
                                             child.StateImageIndex = 0;
 
-                                            bool exi = false;
+                                            bool exists = false;
                                             // Children are matched by name, so a cached entry with
                                             // the same text as an existing node is skipped.
                                             foreach (TreeNode t in e.Node.Nodes)
                                             {
                                                 if (t.Text == xEl.Attributes["name"].Value)
                                                 {
-                                                    exi = true;
+                                                    exists = true;
                                                     break;
                                                 }
                                             }
-                                            if (!exi)
+                                            if (!exists)
                                                 e.Node.Nodes.Add(child);
                                             e.Node.Expand();
                                         }

@@ -83,15 +83,15 @@ namespace MSG2AlfrescoAddIn
                 if (((AlfNode)node.Tag).Status == AlfrescoTree.NodeStatus.unloaded) return;
                 // The frame counter cycles 0 to 7: after 7 it wraps to 0. So the state image index
                 // runs 3 to 10, and those eight images are expected in the state image list.
-                int nroutine = (int)((SpaceNode)node.Tag).Tag;
-                nroutine++;
-                if (nroutine >= 8)
+                int frame = (int)((SpaceNode)node.Tag).Tag;
+                frame++;
+                if (frame >= 8)
                 {
-                    nroutine = 0;
+                    frame = 0;
                 }
-                ((SpaceNode)node.Tag).Tag = nroutine;
+                ((SpaceNode)node.Tag).Tag = frame;
 
-                node.StateImageIndex = 3 + nroutine;
+                node.StateImageIndex = 3 + frame;
             }
             catch
             {

@@ -39,7 +39,7 @@ namespace MSG2AlfrescoAddIn
         /// <summary>
         /// Polls the mouse while the list is open so a click outside it closes the list.
         /// </summary>
-        Timer t = new Timer();
+        Timer mouseTimer = new Timer();
         /// <summary>
         /// Debounce timer: each key-up restarts it, so a search runs only after 200 ms without
         /// typing.
@@ -53,7 +53,7 @@ namespace MSG2AlfrescoAddIn
             InitializeComponent();
             InitializeOwnerDrawnListBox();
 
-            t.Tick += new EventHandler(t_Tick);
+            mouseTimer.Tick += new EventHandler(mouseTimer_Tick);
             searchTimer.Tick += new EventHandler(searchTimer_Tick);
             searchTimer.Interval = 200;
         }
@@ -168,7 +168,7 @@ namespace MSG2AlfrescoAddIn
         // show / hide for the listbox 
         //
 
-        private void t_Tick(object sender, EventArgs e)
+        private void mouseTimer_Tick(object sender, EventArgs e)
         {
             try
             {
@@ -182,7 +182,7 @@ namespace MSG2AlfrescoAddIn
                     if ((listBoxResults != null && !listBoxDims.Contains(listBoxResults.PointToClient(Cursor.Position))))
                     {
                         HideListBox();
-                        this.t.Stop();
+                        this.mouseTimer.Stop();
                     }
                 }
             }
@@ -502,15 +502,15 @@ namespace MSG2AlfrescoAddIn
                 Expanded(this);
             }
 
-            this.t.Interval = 50;
-            this.t.Start();
+            this.mouseTimer.Interval = 50;
+            this.mouseTimer.Start();
         }
 
         public void HideListBox()
         {
             listBoxResults.Visible = false;
             // The mouse is polled only while the list is open.
-            this.t.Stop();
+            this.mouseTimer.Stop();
             // Shrinks back to the text box height plus 7 pixels so the hidden list no longer
             // covers other controls.
             this.Size = new Size(this.Width, this.txtSearch.Height + 7);
@@ -594,9 +594,7 @@ namespace MSG2AlfrescoAddIn
             int endPos = text.IndexOf(';', position);
 
             string head = text.Substring(0, startPos) + newTag;
-            string tail = head + (endPos == -1 ? "" : text.Substring(endPos, text.Length - endPos));
-
-            txtSearch.Text = tail;
+            txtSearch.Text = head + (endPos == -1 ? "" : text.Substring(endPos, text.Length - endPos));
             txtSearch.SelectionStart = head.Length;
         }
         #endregion

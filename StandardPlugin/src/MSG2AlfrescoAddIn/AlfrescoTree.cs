@@ -502,7 +502,7 @@ namespace MSG2AlfrescoAddIn
                                         // the first child on.
                                         tv.SelectedNode.Expand();
 
-                                        if (xEl.Attributes["name"].Value.ToString() == childName)
+                                        if (xEl.Attributes["name"].Value == childName)
                                         {
                                             trovato = true;
                                         }
@@ -528,7 +528,7 @@ namespace MSG2AlfrescoAddIn
                                     trovato = false;
                                     foreach (XmlElement xEl in listNode[0].ChildNodes)
                                     {
-                                        if (xEl.Attributes["name"].Value.ToString() == childName)
+                                        if (xEl.Attributes["name"].Value == childName)
                                         {
                                             trovato = true;
                                         }
@@ -849,8 +849,7 @@ namespace MSG2AlfrescoAddIn
 
         void newFolder_Click(object sender, EventArgs e)
         {
-            SpaceNode sp = null;
-            sp = GetSelectedNode();           
+            SpaceNode sp = GetSelectedNode();           
             if (sp == null)
             {
                 RemoveNodeAndChilds(tv.SelectedNode);
@@ -1040,11 +1039,9 @@ namespace MSG2AlfrescoAddIn
                     sn.Subitems = sp.GetSubSpaces();
                     //Quella parte di codice fa sì che il timer completi un giro :) altrimenti è troppo veloce e fa partire il thread di update degli item
                     //senza aver dato la possibilità all'immagine di animarsi
-                    int elapsed;
                     // Pads the load to at least 300 ms so the animated wait image can show before
                     // the children replace it; a 120 ms fetch sleeps 180 ms more.
-                    TimeSpan ts = DateTime.Now - before;
-                    elapsed = (int)ts.TotalMilliseconds;
+                    int elapsed = (int)(DateTime.Now - before).TotalMilliseconds;
                     if (elapsed < 300)
                         Thread.Sleep(300 - elapsed);
                     sn.StopTimer();

@@ -602,7 +602,7 @@ namespace MSG2AlfrescoAddIn
             }
         }
 
-        #region test
+        #region tree setup
         /// <summary>
         /// Remove Invalids Characters from file name.
         /// </summary>
@@ -705,7 +705,7 @@ namespace MSG2AlfrescoAddIn
 
         #endregion
 
-        #region test
+        #region context menu commands
 
         void gotoSite(string url)
         {

@@ -502,7 +502,7 @@ namespace MSG2AlfrescoAddIn
                                         // the first child on.
                                         tv.SelectedNode.Expand();
 
-                                        if (xEl.Attributes["name"].Value.ToString() == childName)
+                                        if (xEl.Attributes["name"].Value == childName)
                                         {
                                             trovato = true;
                                         }
@@ -528,7 +528,7 @@ namespace MSG2AlfrescoAddIn
                                     trovato = false;
                                     foreach (XmlElement xEl in listNode[0].ChildNodes)
                                     {
-                                        if (xEl.Attributes["name"].Value.ToString() == childName)
+                                        if (xEl.Attributes["name"].Value == childName)
                                         {
                                             trovato = true;
                                         }
@@ -602,7 +602,7 @@ namespace MSG2AlfrescoAddIn
             }
         }
 
-        #region test
+        #region tree setup
         /// <summary>
         /// Remove Invalids Characters from file name.
         /// </summary>
@@ -693,7 +693,7 @@ namespace MSG2AlfrescoAddIn
             {
                 TreeNode node = new TreeNode(sn.ToString());
                 AlfNode n = new AlfNode();
-                n.Uuid = (sn as Alfresco.WebServices.Node).reference.uuid;
+                n.Uuid = sn.reference.uuid;
                 n.Status = NodeStatus.unloaded;
                 node.Tag = n;
                 node.StateImageIndex = 0;
@@ -705,7 +705,7 @@ namespace MSG2AlfrescoAddIn
 
         #endregion
 
-        #region test
+        #region context menu commands
 
         void gotoSite(string url)
         {
@@ -794,7 +794,7 @@ namespace MSG2AlfrescoAddIn
                 {
                     SpaceNode repositoryNode = alf.GetSpaceRoot();
                     // The repository root gets no path, so the repository page opens at the top.
-                    if (((AlfNode)tv.SelectedNode.Tag).Uuid != (repositoryNode as Alfresco.WebServices.Node).reference.uuid)
+                    if (((AlfNode)tv.SelectedNode.Tag).Uuid != repositoryNode.reference.uuid)
                     {
                         // Turns the tree path into a repository path without the root name, e.g.
                         // "Root\A\B" gives "A/B". Replace drops the root text wherever it appears
@@ -849,8 +849,7 @@ namespace MSG2AlfrescoAddIn
 
         void newFolder_Click(object sender, EventArgs e)
         {
-            SpaceNode sp = null;
-            sp = GetSelectedNode();           
+            SpaceNode sp = GetSelectedNode();           
             if (sp == null)
             {
                 RemoveNodeAndChilds(tv.SelectedNode);
@@ -1002,7 +1001,7 @@ namespace MSG2AlfrescoAddIn
                 {
                     TreeNode child = new TreeNode(nd.ToString());
                     AlfNode n = new AlfNode();
-                    n.Uuid = (nd as Alfresco.WebServices.Node).reference.uuid;
+                    n.Uuid = nd.reference.uuid;
                     n.Status = NodeStatus.unloaded;
                     child.Tag = n;
                     child.StateImageIndex = 0;
@@ -1040,11 +1039,9 @@ namespace MSG2AlfrescoAddIn
                     sn.Subitems = sp.GetSubSpaces();
                     //Quella parte di codice fa sì che il timer completi un giro :) altrimenti è troppo veloce e fa partire il thread di update degli item
                     //senza aver dato la possibilità all'immagine di animarsi
-                    int elapsed;
                     // Pads the load to at least 300 ms so the animated wait image can show before
                     // the children replace it; a 120 ms fetch sleeps 180 ms more.
-                    TimeSpan ts = DateTime.Now - before;
-                    elapsed = (int)ts.TotalMilliseconds;
+                    int elapsed = (int)(DateTime.Now - before).TotalMilliseconds;
                     if (elapsed < 300)
                         Thread.Sleep(300 - elapsed);
                     sn.StopTimer();
@@ -1182,18 +1179,18 @@ namespace MSG2AlfrescoAddIn
                                             child.Tag = n;
                                             child.StateImageIndex = 0;
 
-                                            bool exi = false;
+                                            bool exists = false;
                                             // Children are matched by name, so a cached entry with
                                             // the same text as an existing node is skipped.
                                             foreach (TreeNode t in e.Node.Nodes)
                                             {
                                                 if (t.Text == xEl.Attributes["name"].Value)
                                                 {
-                                                    exi = true;
+                                                    exists = true;
                                                     break;
                                                 }
                                             }
-                                            if (!exi)
+                                            if (!exists)
                                                 e.Node.Nodes.Add(child);
                                             e.Node.Expand();
                                         }

@@ -61,7 +61,7 @@ namespace StandardPlugin
             }
             finally
             {
-                if (key != null) ((IDisposable)key).Dispose(); 
+                if (key != null) key.Dispose(); 
             }
             AcceptButton = null;
             MSG2AlfrescoAddIn.Utils.AppTitle = global::StandardPlugin.Properties.Resources.treeform;
@@ -108,7 +108,7 @@ namespace StandardPlugin
                     if (alf.IsValid)
                     {
                         alfrescoTree.IsExpanding = true;
-                        alfrescoTree.SetAlfrescoTools((AlfrescoNetClient.AlfrescoNet)alf);
+                        alfrescoTree.SetAlfrescoTools(alf);
                         while (alfrescoTree.IsExpanding) {
                             Thread.Sleep(100);
                             Application.DoEvents();
@@ -132,10 +132,10 @@ namespace StandardPlugin
                 if (alf != null)
                 {
                     this.Cursor = Cursors.WaitCursor;
-                    SpaceNode node = alfrescoTree.GetSelectedNode() as SpaceNode;
+                    SpaceNode node = alfrescoTree.GetSelectedNode();
                     if (node != null)
                     {
-                        DestinationFolder = (SpaceNode)alfrescoTree.GetSelectedNode();
+                        DestinationFolder = alfrescoTree.GetSelectedNode();
                         if (txtAutoControl.txtSearch.Text!="")
                         {
                             var ar = txtAutoControl.txtSearch.Text.Split('/');
@@ -171,7 +171,7 @@ namespace StandardPlugin
         private void AddNewFolder()
         {
             if (alfrescoTree.TV.SelectedNode == null) return;
-            if (alfrescoTree.GetSelectedNode() as SpaceNode == null)
+            if (alfrescoTree.GetSelectedNode() == null)
             {
                 alfrescoTree.RemoveNodeAndChilds(alfrescoTree.TV.SelectedNode);
                 alfrescoTree.TV.SelectedNode.Remove();
@@ -197,7 +197,7 @@ namespace StandardPlugin
                         {
                             try
                             {
-                                SpaceNode n = (SpaceNode)alf.SpaceFromUuid(((MSG2AlfrescoAddIn.AlfNode)selectedTN.Tag).Uuid);
+                                SpaceNode n = alf.SpaceFromUuid(((MSG2AlfrescoAddIn.AlfNode)selectedTN.Tag).Uuid);
                                 this.alfrescoTree_Selected(new MSG2AlfrescoAddIn.SelectedParams(n));
                                 EnableButtons();
                             }
@@ -242,7 +242,7 @@ namespace StandardPlugin
 
         private void alfrescoTree_EnableUpload(MSG2AlfrescoAddIn.EnableUploadParams e)
         {
-            DestinationFolder = (SpaceNode)alfrescoTree.GetSelectedNode();
+            DestinationFolder = alfrescoTree.GetSelectedNode();
             if (txtAutoControl.txtSearch.Text != "")
             {
                 var ar = txtAutoControl.txtSearch.Text.Split('/');
@@ -298,7 +298,7 @@ namespace StandardPlugin
             if (node!=null)
             {
                 txtAutoControl.txtSearch.Text = node.GetFolderPath();
-                DestinationFolder = (SpaceNode)node;
+                DestinationFolder = node;
             }
         }
 
@@ -330,7 +330,7 @@ namespace StandardPlugin
             SpaceNode node = null;
             if (alfrescoTree.TV.SelectedNode.Tag != null)
             {
-                node = (SpaceNode)alf.SpaceFromUuid(((MSG2AlfrescoAddIn.AlfNode)alfrescoTree.TV.SelectedNode.Tag).Uuid);
+                node = alf.SpaceFromUuid(((MSG2AlfrescoAddIn.AlfNode)alfrescoTree.TV.SelectedNode.Tag).Uuid);
             }
             if (node == null)
             {

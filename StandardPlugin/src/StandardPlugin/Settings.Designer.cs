@@ -53,7 +53,7 @@ namespace StandardPlugin
             resources.ApplyResources(this.titleRulesFileBrowse, "titleRulesFileBrowse");
             this.titleRulesFileBrowse.Name = "titleRulesFileBrowse";
             this.titleRulesFileBrowse.UseVisualStyleBackColor = true;
-            this.titleRulesFileBrowse.Click += new System.EventHandler(this.xlsFileChooser_Click);
+            this.titleRulesFileBrowse.Click += new System.EventHandler(this.titleRulesFileBrowse_Click);
             // 
             // titleRulesFile
             // 

@@ -41,7 +41,7 @@ namespace StandardPlugin
                 this.chkRefreshTags.Checked = value;
             }
         }
-        private void xlsFileChooser_Click(object sender, EventArgs e)
+        private void titleRulesFileBrowse_Click(object sender, EventArgs e)
         {
             using (OpenFileDialog openFile = new OpenFileDialog())
             {

@@ -222,9 +222,9 @@ namespace StandardPlugin
 
         private void AlfrescoTreeForm_KeyDown(object sender, KeyEventArgs e)
         {
-            bool isfocued = (txtAutoControl.listBoxResults != null && txtAutoControl.listBoxResults.Focused);
+            bool isListFocused = (txtAutoControl.listBoxResults != null && txtAutoControl.listBoxResults.Focused);
             
-            if (txtAutoControl.txtSearch.Focused || isfocued)
+            if (txtAutoControl.txtSearch.Focused || isListFocused)
             {
                 if (e.KeyCode == Keys.Return)
                 {

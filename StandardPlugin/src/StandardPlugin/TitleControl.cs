@@ -180,8 +180,7 @@ namespace StandardPlugin
 				Rule	r = comboBoxVariant.SelectedItem as Rule;
 				textBoxSample.Text = r.Sample;
 				int y = textBoxSample.Height;
-				string definition = r.Definition;
-				string[] list = GetVars(definition);
+				string[] list = GetVars(r.Definition);
 				//Each value has a specific definition, create the appropriate controls.
 				for(int i = 0; i < list.Length; i++)
 				{
@@ -308,14 +307,14 @@ namespace StandardPlugin
 		///</summary>
 		private void FillTitle()
 		{
-			Rule	e = comboBoxVariant.SelectedItem as Rule;
+			Rule	rule = comboBoxVariant.SelectedItem as Rule;
 			string	one = "";
 			string	two = "";
 			// Throws if no variant is selected; callers reach this only from CreateControls after
 			// a selection or from handlers of fields that exist only while one is selected.
-			string	var = e.Definition;
+			string	var = rule.Definition;
 			//just use the filename as a title if so wanted
-			if(e.Label.ToLower() == "filename" || e.Label.ToLower() == "dateiname")
+			if(rule.Label.ToLower() == "filename" || rule.Label.ToLower() == "dateiname")
 			{
 				textBoxTitle.Text = filename;
 				return;

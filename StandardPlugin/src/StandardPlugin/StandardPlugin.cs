@@ -239,8 +239,7 @@ namespace StandardPlugin
     public ObjectTag[] GetTags()
     {
       this.InitUI();
-      ObjectTag[] tags = this.ui.GetTags();
-      return tags;
+      return this.ui.GetTags();
     }
 
     public string GetThumbnails()

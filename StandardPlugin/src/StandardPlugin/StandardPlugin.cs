@@ -540,20 +540,20 @@ namespace StandardPlugin
         parentElement.AppendChild(element);
       }
       this.login.SaveXml(element);
-      XmlAttribute attribute1 = element.Attributes["titlerules-file"];
-      if (attribute1 == null)
+      XmlAttribute titleRulesAttribute = element.Attributes["titlerules-file"];
+      if (titleRulesAttribute == null)
       {
-        attribute1 = parentElement.OwnerDocument.CreateAttribute("titlerules-file");
-        element.Attributes.Append(attribute1);
+        titleRulesAttribute = parentElement.OwnerDocument.CreateAttribute("titlerules-file");
+        element.Attributes.Append(titleRulesAttribute);
       }
-      attribute1.Value = this.titleRulesFile;
-      XmlAttribute attribute2 = element.Attributes["refreshTags"];
-      if (attribute2 == null)
+      titleRulesAttribute.Value = this.titleRulesFile;
+      XmlAttribute refreshTagsAttribute = element.Attributes["refreshTags"];
+      if (refreshTagsAttribute == null)
       {
-        attribute2 = parentElement.OwnerDocument.CreateAttribute("refreshTags");
-        element.Attributes.Append(attribute2);
+        refreshTagsAttribute = parentElement.OwnerDocument.CreateAttribute("refreshTags");
+        element.Attributes.Append(refreshTagsAttribute);
       }
-      attribute2.Value = this.refreshTags.ToString();
+      refreshTagsAttribute.Value = this.refreshTags.ToString();
       // Saving the host settings also persists the current stamp layout from the UI.
       this.End();
     }
@@ -564,16 +564,16 @@ namespace StandardPlugin
       if (element != null)
       {
         login.LoadXml(element);
-        XmlAttribute xmlAttribute1 = element.Attributes["titlerules-file"];
-        if (xmlAttribute1!=null)
+        XmlAttribute titleRulesAttribute = element.Attributes["titlerules-file"];
+        if (titleRulesAttribute!=null)
         {
-          this.titleRulesFile = xmlAttribute1.Value;
+          this.titleRulesFile = titleRulesAttribute.Value;
         }
-        XmlAttribute xmlAttribute2 = element.Attributes["refreshTags"];
-        if (xmlAttribute2!=null)
+        XmlAttribute refreshTagsAttribute = element.Attributes["refreshTags"];
+        if (refreshTagsAttribute!=null)
         {
           // bool.Parse throws on any value other than True or False, in any letter case.
-          this.refreshTags = bool.Parse(xmlAttribute2.Value);
+          this.refreshTags = bool.Parse(refreshTagsAttribute.Value);
         }
       }
     }
@@ -703,9 +703,9 @@ namespace StandardPlugin
       {
         this.InitUI();
         this.UploadContext = uploadContext;
-        string t = this.ui.Upload(uploadContext);
+        string nodeRef = this.ui.Upload(uploadContext);
         this.dpcount = 0;
-        return t;
+        return nodeRef;
       } catch {}
       this.dpcount = 0;
       return null;
@@ -719,9 +719,9 @@ namespace StandardPlugin
     {
       try
       {
-        string t = this.ui.Upload(null);
+        string nodeRef = this.ui.Upload(null);
         this.dpcount = 0;
-        return t;
+        return nodeRef;
       } catch {}
       this.dpcount = 0;
       return null;

@@ -22,10 +22,10 @@ namespace UpdateClonePlugins {
 					try {
 						// A copy that fails keeps the key, so that the update can run again.
 						bool failed = false;
-						using (RegistryKey classesSubKey = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\GalviVel\ifresco Profiler\UpdateClonePlugins")) {
-							if (classesSubKey.GetValueNames().Length > 0) {
-								foreach (string key in classesSubKey.GetValueNames()) {
-									string targetFile = classesSubKey.GetValue(key, "").ToString();
+						using (RegistryKey cloneKey = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\GalviVel\ifresco Profiler\UpdateClonePlugins")) {
+							if (cloneKey.GetValueNames().Length > 0) {
+								foreach (string key in cloneKey.GetValueNames()) {
+									string targetFile = cloneKey.GetValue(key, "").ToString();
 									if (File.Exists(Path.Combine(pluginPath, "StandardPlugin.dll"))) {
 										try {
 											File.Copy(Path.Combine(pluginPath, "StandardPlugin.dll"), targetFile, true);
@@ -77,8 +77,8 @@ namespace UpdateClonePlugins {
 								}
 								string name = ass.FullName.Substring(0, ass.FullName.IndexOf(',')).Trim();
 								if (name == "StandardPlugin") {
-									using (RegistryKey classesSubKey = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\GalviVel\ifresco Profiler\UpdateClonePlugins")) {
-										classesSubKey.SetValue("Plugin" + pc, file);
+									using (RegistryKey cloneKey = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\GalviVel\ifresco Profiler\UpdateClonePlugins")) {
+										cloneKey.SetValue("Plugin" + pc, file);
 									}
 									pc++;
 								}

@@ -69,13 +69,13 @@ namespace UpdateClonePlugins {
 								// copies, so a renamed copy of the standard plugin is found while
 								// other plugins matching the pattern are skipped.
 								// A native or broken DLL under the pattern is no copy either.
-								Assembly ass;
+								Assembly assembly;
 								try {
-									ass = Assembly.LoadFile(file);
+									assembly = Assembly.LoadFile(file);
 								} catch (BadImageFormatException) {
 									continue;
 								}
-								string name = ass.FullName.Substring(0, ass.FullName.IndexOf(',')).Trim();
+								string name = assembly.FullName.Substring(0, assembly.FullName.IndexOf(',')).Trim();
 								if (name == "StandardPlugin") {
 									using (RegistryKey cloneKey = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\GalviVel\ifresco Profiler\UpdateClonePlugins")) {
 										cloneKey.SetValue("Plugin" + pc, file);

@@ -292,7 +292,7 @@ namespace AlfrescoNetClient
                 properties[0] = namedValue;
                 namedValue = new NamedValue();
                 namedValue.name = Constants.PROP_TITLE;
-                namedValue.value = name; ;
+                namedValue.value = name;
                 namedValue.isMultiValue = false;
                 properties[1] = namedValue;
 

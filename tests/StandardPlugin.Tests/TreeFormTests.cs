@@ -99,7 +99,7 @@ namespace StandardPlugin.Tests
 
         static bool Loaded(AlfrescoTreeForm form)
         {
-            return (bool)Field(form, "istLoaded");
+            return (bool)Field(form, "isLoaded");
         }
 
         static void Menu(Form form, string item)

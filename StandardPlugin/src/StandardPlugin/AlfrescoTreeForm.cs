@@ -31,7 +31,7 @@ namespace StandardPlugin
         private string selectedFolderName = "";
         public SpaceNode DestinationFolder;
         private SplitRenPluginInterface plugin;
-        private bool istLoaded;
+        private bool isLoaded;
         private int widthMonitor = SystemInformation.PrimaryMonitorSize.Width;
         private int heightMonitor = SystemInformation.PrimaryMonitorSize.Height;
         public AlfrescoTreeForm(AlfrescoNet alf, string alfUrl, string alfUser, string alfPass, string destinationPath,SplitRenPluginInterface plugin)
@@ -75,7 +75,7 @@ namespace StandardPlugin
         }
        private void EnableButtons()
         {
-            if (!istLoaded) return;
+            if (!isLoaded) return;
             btnOK.Enabled = DestinationFolder != null;
             btnCreateFolder.Enabled = DestinationFolder != null;
             refreshToolStripMenuItem.Enabled = DestinationFolder != null;
@@ -120,7 +120,7 @@ namespace StandardPlugin
                 }
                 finally
                 {
-                    istLoaded = true;
+                    isLoaded = true;
                     EnableButtons();
                 }
             }, 200, true, this);
@@ -389,7 +389,7 @@ namespace StandardPlugin
             TreeNode tNode = null;
             if (lastPathFull != "")
             {
-                lastPathFull = lastPathFull.Replace('/', '\\').TrimStart('\\'); ;
+                lastPathFull = lastPathFull.Replace('/', '\\').TrimStart('\\');
                 tNode = alfrescoTree.FindNodeByPath(lastPathFull);
                 if (tNode != null) alfrescoTree.SelectNode(tNode);
             }

@@ -54,7 +54,7 @@ namespace StandardPlugin
                 if (openFile.ShowDialog() == DialogResult.OK)
                 {
                     //Get the path of specified file
-                    this.titleRulesFile.Text = openFile.FileName.ToString();
+                    this.titleRulesFile.Text = openFile.FileName;
                 }
             }
         }

@@ -365,7 +365,6 @@ namespace StandardPlugin
 		{
 			if(comboBoxRules.SelectedIndex >= 0)
 			{
-				comboBoxVariant.Items.Clear();
 				//the data associated to the combobox
 				Rules	list = comboBoxRules.SelectedItem as Rules;
 				//the variants (see the format in the plugin xml)

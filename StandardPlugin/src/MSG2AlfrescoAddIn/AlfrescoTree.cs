@@ -141,22 +141,14 @@ namespace MSG2AlfrescoAddIn
         /// </summary>
         private void LoadTreeFromCacheXML(XmlElement rootTree)
         {
-            try
-            {
-                this.tv.Nodes.Clear();
-                XmlElement rootNodeTree = (XmlElement)rootTree.FirstChild;          
-                this.tv.Nodes.Add(LoadTreeRecursive(rootNodeTree));
-                // No worker thread runs after a cache load, so the flag is cleared here; otherwise
-                // the first wait loop would never end.
-                isExpanding = false;
-                if (this.tv.Nodes[0] != null)
-                    tv.Nodes[0].Expand();
-            }
-            catch
-            {
-                throw;
-            }
-
+            this.tv.Nodes.Clear();
+            XmlElement rootNodeTree = (XmlElement)rootTree.FirstChild;          
+            this.tv.Nodes.Add(LoadTreeRecursive(rootNodeTree));
+            // No worker thread runs after a cache load, so the flag is cleared here; otherwise
+            // the first wait loop would never end.
+            isExpanding = false;
+            if (this.tv.Nodes[0] != null)
+                tv.Nodes[0].Expand();
         }
 
         /// <summary>

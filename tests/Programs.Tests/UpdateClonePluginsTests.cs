@@ -29,7 +29,7 @@ public class UpdateClonePluginsTests
     public void RegisterRecordsClonesAndUpdateCopiesTheStandardPluginOverThem()
     {
         // StandardPlugin's real build; the test project references it so that it is built first.
-        string build = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory,
+        string build = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(typeof(UpdateClonePluginsTests).Assembly.Location),
             "../../../../../StandardPlugin/src/bin/Debug/net48"));
         string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(Path.Combine(dir, "de-DE"));
